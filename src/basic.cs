@@ -24,9 +24,9 @@ namespace alvolix
         public static string[] read;
         public static bool READ_SETTINGS()
         {
-            if (File.Exists(".\\settings.ini") == true)
+            if (File.Exists("settings.ini") == true)
             {
-                read = File.ReadAllLines(".\\settings.ini");
+                read = File.ReadAllLines("settings.ini");
                 int i;
                 for (i = 0; i <= read.Length - 1; i++)
                 {
@@ -48,6 +48,8 @@ namespace alvolix
                     {
                         string[] str = read[i + 1].Split('=');
                         main.DISCORD_TOKEN = str[1];
+                        str = read[i + 2].Split('=');
+                        main.DISCORD_API_URL = str[1];
                     }
                     if (read[i] == "[SERVER INFORMATION]")
                     {

@@ -253,7 +253,7 @@ namespace Zaldazo
                 manageNicknames: true,
                 manageRoles: true,
                 manageWebhooks: false,
-                manageEmojis: false);
+                manageEmojisAndStickers: false);
         }
 
         //MODERATORS
@@ -290,7 +290,7 @@ namespace Zaldazo
                 manageNicknames: true,
                 manageRoles: false,
                 manageWebhooks: false,
-                manageEmojis: false);
+                manageEmojisAndStickers: false);
         }
 
         //SERVER BOOSTERS AND GUILD LEADERS
@@ -327,7 +327,7 @@ namespace Zaldazo
                 manageNicknames: false,
                 manageRoles: false,
                 manageWebhooks: false,
-                manageEmojis: false);
+                manageEmojisAndStickers: false);
         }
 
         //CATEGORIES ==============================================================================

@@ -15,6 +15,7 @@ namespace alvolix
         public static string MSSQL_LOG_DB = string.Empty;
         public static string MSSQL_SHARD_DB = string.Empty;
         public static string DISCORD_TOKEN = string.Empty;
+        public static string DISCORD_API_URL = string.Empty;
         public static string SERVER_NAME = string.Empty;
         public static string GAME_LOGO_DIRECTLINK = string.Empty;
         public static string IMAGE_LINKS = string.Empty;

@@ -27,7 +27,7 @@ namespace alvolix
         {
             try
             {
-                Client = new DiscordSocketClient(new DiscordSocketConfig { LogLevel = LogSeverity.Info });
+                Client = new DiscordSocketClient(new DiscordSocketConfig { LogLevel = LogSeverity.Info, GatewayIntents = GatewayIntents.AllUnprivileged | GatewayIntents.GuildMembers | GatewayIntents.MessageContent, RestClientProvider = url => Discord.Net.Rest.DefaultRestClientProvider.Instance(main.DISCORD_API_URL == string.Empty ? url : main.DISCORD_API_URL) });
                 Commands = new CommandService(new CommandServiceConfig
                 {
                     CaseSensitiveCommands = true,
@@ -60,9 +60,10 @@ namespace alvolix
         }
 
         public static async Task Client_ReactionAdded(Cacheable<IUserMessage, ulong> reaction,
-            ISocketMessageChannel xx, SocketReaction xxx)
+            Cacheable<IMessageChannel, ulong> channelCache, SocketReaction xxx)
 
         {
+            var xx = await channelCache.GetOrDownloadAsync();
             if (xx.Name.ToString() == main.TICKET_SYSTEM_CHANNEL_NAME)
             {
                 var user = xxx.User.Value as SocketGuildUser;
@@ -106,7 +107,7 @@ namespace alvolix
             {
                 if (main.SEND_WELCOME_MESSAGE_PRIVATE.ToLower() == "true")
                 {
-                    var DM = user.GetOrCreateDMChannelAsync();
+                    var DM = user.CreateDMChannelAsync();
                     var Embed = new EmbedBuilder();
                     Embed.WithColor(255, 0, 0);
                     Embed.WithDescription("```fix\nPlease dont use any external links!```");
@@ -179,7 +180,7 @@ namespace alvolix
                     if (message.StartsWith(main.AVATAR_COMMAND))
                     {
                         var userping = basic.TextAfter(message, " ");
-                        var aStart = userping.IndexOf("!") + ("!").Length;
+                        var aStart = userping.LastIndexOfAny(new[] { '@', '!' }) + 1;
                         var aEnd = userping.LastIndexOf(">");
                         var aResult = userping.Substring(aStart, aEnd - aStart);
                         
@@ -369,6 +370,7 @@ namespace alvolix
                  {
                      var Embed = new EmbedBuilder();
                      Embed.WithColor(255, 0, 0);
+                     if (!string.IsNullOrEmpty(Author)) Embed.WithAuthor(Author);
                      Embed.WithDescription(Desc + "");
                      Embed.WithThumbnailUrl(string.IsNullOrEmpty(Thumbnail) ? Client.CurrentUser.GetAvatarUrl() : Thumbnail);
                      Embed.WithCurrentTimestamp();
