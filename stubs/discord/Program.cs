@@ -175,7 +175,8 @@ class Guild
         var reactions = new JsonArray();
         foreach (var (emoji, who) in m["reactions"]!.AsObject())
             if (who!.AsArray().Count > 0)
-                reactions.Add(new JsonObject { ["count"] = who.AsArray().Count, ["me"] = who.AsArray().Any(u => (string)u! == BotId), ["emoji"] = new JsonObject { ["id"] = null, ["name"] = emoji } });
+                reactions.Add(new JsonObject { ["count"] = who.AsArray().Count, ["me"] = who.AsArray().Any(u => (string)u! == BotId), ["me_burst"] = false,
+                    ["count_details"] = new JsonObject { ["burst"] = 0, ["normal"] = who.AsArray().Count }, ["burst_colors"] = new JsonArray(), ["emoji"] = new JsonObject { ["id"] = null, ["name"] = emoji } });
         r["reactions"] = reactions;
         if (r["guild_id"] == null) r.Remove("guild_id");
         else if (withMember && members.TryGetValue(author, out var member)) { var mm = (JsonObject)member.DeepClone(); mm.Remove("user"); r["member"] = mm; }
