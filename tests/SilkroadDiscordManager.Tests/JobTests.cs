@@ -1,0 +1,339 @@
+using System.Text.Json.Nodes;
+using Xunit;
+using static SilkroadDiscordManager.Tests.Env;
+
+namespace SilkroadDiscordManager.Tests;
+
+static class Embed
+{
+    public static JsonNode? First(JsonNode m) => m["embeds"]!.AsArray().FirstOrDefault();
+    public static string? Author(JsonNode m) => (string?)First(m)?["author"]?["name"];
+    public static string? Description(JsonNode m) => (string?)First(m)?["description"];
+    public static string? Image(JsonNode m) => (string?)First(m)?["image"]?["url"];
+    public static string Fields(JsonNode m) => string.Join("|", First(m)?["fields"]?.AsArray().Select(f => $"{f!["name"]}={f["value"]}") ?? []);
+    public static bool By(JsonNode m, string bot = "ManagerBot") => (string?)m["author"] == bot;
+}
+
+public class StartTests
+{
+    [Fact]
+    public async Task J1_StartReadsSettingsConnectsCreatesTablesAndPlays()
+    {
+        await Ready();
+        Assert.True(Program.Has("SILKROAD  DISCORD  MANAGER"));
+        Assert.True(Program.Has("Successfully connected to the sql server...!"));
+        foreach (var table in new[] { "_DiscordAPI", "_DiscordAutoReply", "_DiscordPoll", "_DiscordGiveaway", "_DiscordTicket" })
+        {
+            Assert.True(Program.Has($"Successfully created {table} table :)"), table);
+            Assert.Equal(1, Convert.ToInt32(await Sql($"IF OBJECT_ID (N'SRO_VT_LOG.dbo.{table}', N'U') IS NOT NULL SELECT 1 AS res ELSE SELECT 0 AS res;")));
+        }
+        Assert.Equal("Playing " + ServerName, (string?)(await State())["status"]);
+    }
+
+    [Fact]
+    public async Task J1_WithoutSqlServerSaysSoAndGoesOnToDiscord()
+    {
+        var discord = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        discord.Start();
+        var program = StartProgram("127.0.0.1,1", $"http://127.0.0.1:{((System.Net.IPEndPoint)discord.LocalEndpoint).Port}/api/v10/", "8:00 PM");
+        try
+        {
+            using var client = await discord.AcceptTcpClientAsync().WaitAsync(TimeSpan.FromMinutes(3));
+            var request = new byte[4096];
+            var line = System.Text.Encoding.ASCII.GetString(request, 0, await client.GetStream().ReadAsync(request));
+            Assert.StartsWith("GET /api/v10/gateway/bot", line);
+            Assert.True(program.Has("(NOTIFY): Trying to connect to the database."));
+            Assert.True(program.Has("(ERROR): Cannot connect to sql server...!!"));
+            Assert.True(program.Has("(ERROR): Communication with the DBMS has failed..."));
+            Assert.False(program.Process.HasExited);
+        }
+        finally { program.Process.Kill(true); discord.Stop(); }
+    }
+}
+
+public class MemberTests
+{
+    [Fact]
+    public async Task J2_NewMemberGetsWelcomeDmAndChannelGreeting()
+    {
+        await Ready();
+        var id = await Join("Newcomer");
+        await WaitFor(async () => Messages(await State(), "welcome").Any(m => (string?)m["content"] == $"Welcome <@{id}> to the server!") && (await State())["dms"]!["Newcomer"] != null);
+        var dm = (await State())["dms"]!["Newcomer"]!.AsArray().Single()!;
+        Assert.StartsWith($"Welcome to {ServerName}", (string?)dm["content"]);
+        Assert.Equal($"Official {ServerName} Links!", Embed.Author(dm));
+    }
+
+    [Fact]
+    public async Task J3_SuggestionGetsBothVotes()
+    {
+        await Ready();
+        var id = await Post("suggestions", "Player", "Add a fortress war on Sundays");
+        await WaitFor(async () =>
+        {
+            var m = Messages(await State(), "suggestions").Single(m => (string?)m["id"] == id);
+            return m["reactions"]!["✅"]?[0]?.ToString() == "ManagerBot" && m["reactions"]!["❌"]?[0]?.ToString() == "ManagerBot";
+        });
+    }
+
+    [Fact]
+    public async Task J5_AvatarAnswersBothMentionForms()
+    {
+        await Ready();
+        await Post("general", "Player", $"!avatar <@{Streamer}>");
+        await Post("general", "Player", $"!avatar <@!{Moderator}>");
+        foreach (var (user, hash) in new[] { (Streamer, "1234567890abcdef1234567890abcdef"), (Moderator, "fedcba0987654321fedcba0987654321") })
+            await WaitFor(async () => Messages(await State(), "general").Any(m => Embed.By(m) && Embed.Image(m) == $"https://cdn.discordapp.com/avatars/{user}/{hash}.png?size=128"));
+    }
+
+    [Fact]
+    public async Task J10_LinksEmbed()
+    {
+        await Ready();
+        await Handled("general");
+        var links = Messages(await State(), "general").Last(m => Embed.Author(m) == $"Official {ServerName} Links!");
+        Assert.Equal("Discord=[click here](https://discord.gg/testsro)|Elitepvpers=[click here](https://www.elitepvpers.com/testsro)|Facebook=[click here](https://www.facebook.com/testsro)|"
+            + "Website=[click here](https://www.example.com)|Downloads=Mega: [clickhere](https://mega.nz/testsro)\nDrive: [clickhere](https://drive.google.com/testsro)\nFiles: [clickhere](https://files.fm/testsro)", Embed.Fields(links));
+    }
+
+    [Fact]
+    public async Task J11_LiveAnnouncedOnlyForStreamers()
+    {
+        await Ready();
+        await Post("general", "Player", "!live twitch.tv/notastreamer");
+        await Post("general", "Streamer", "!live twitch.tv/streamer");
+        await WaitFor(async () => Messages(await State(), "streamer").Any(m => (string?)m["content"] == $"@everyone <@{Streamer}> Just Went Live! twitch.tv/streamer"));
+        await Handled("general");
+        Assert.DoesNotContain(Messages(await State(), "streamer"), m => ((string)m["content"]!).Contains("notastreamer"));
+    }
+
+    [Fact]
+    public async Task J13_LinksDeletedUnlessAdmin()
+    {
+        await Ready();
+        var admin = await Post("general", "Moderator", "patch notes at www.example.com/patch");
+        var player = await Post("general", "Player", "free silk at http://scam.example.net");
+        await WaitFor(async () => Messages(await State(), "general").All(m => (string?)m["id"] != player));
+        Assert.Contains(Messages(await State(), "general"), m => (string?)m["id"] == admin);
+    }
+}
+
+public class DatabaseCommandTests
+{
+    static readonly Lazy<Task> rows = new(async () =>
+    {
+        await Ready();
+        await Sql("INSERT INTO SRO_VT_LOG.dbo._DiscordAutoReply (Command, IMG, Descr) VALUES ('!rates', 'https://www.example.com/rates.png', 'Shows the server rates')");
+        await Sql("INSERT INTO SRO_VT_LOG.dbo._DiscordAutoReply (Command, IMG, Descr) VALUES ('!event', 'https://www.example.com/event.png', 'Shows the event times')");
+    });
+
+    [Fact]
+    public async Task J6_CommandListFromAutoReplies()
+    {
+        await rows.Value;
+        await Post("general", "Player", "!commands");
+        await WaitFor(async () => Messages(await State(), "general").Any(m => Embed.Author(m) == "Available Commands"
+            && Embed.Description(m) == "!rates :Shows the server rates\n!event :Shows the event times\n"));
+    }
+
+    [Fact]
+    public async Task J7_AutoReplyShowsImage()
+    {
+        await rows.Value;
+        await Post("general", "Player", "!event");
+        await WaitFor(async () => Messages(await State(), "general").Any(m => Embed.By(m) && Embed.Image(m) == "https://www.example.com/event.png"));
+    }
+
+    [Fact]
+    public async Task J12_CharacterProfileOrNotFound()
+    {
+        await Ready();
+        await Post("general", "Player", "!charinfo Hero");
+        await Post("general", "Player", "!charinfo Nobody");
+        await WaitFor(async () => Messages(await State(), "general").Any(m => (string?)m["content"] == $"No character was found with that name <@{Player}>"));
+        var profile = Messages(await State(), "general").Single(m => Embed.Author(m) == "Hero");
+        Assert.Equal("Status=:white_check_mark:|Level=110|Strength=300|Intellect=45|SP=5000|Gold=123456789|Job Type=Hunter|Guild=Legends", Embed.Fields(profile));
+    }
+}
+
+public class ForwardingUserTests
+{
+    static int Count(JsonObject state, Func<JsonNode, bool> channel) => state["channels"]!.AsArray().Count(c => channel(c!));
+    static bool StatsChannel(JsonNode c) => (int)c["type"]! == 2 && c["overwrites"]!.AsArray().Any(o => (string?)o!["allow"] == "1024" && (string?)o["deny"] == "1048576");
+    static int Prompts(JsonObject state) => state["channels"]!.AsArray().Sum(c => c!["messages"]!.AsArray().Count(m => (string?)Embed.First(m!)?["title"] == "react to create ticket" && m["reactions"]!["📩"] != null));
+
+    [Fact]
+    public async Task J4_SetupBuildsRolesCategoriesChannelsAndStats()
+    {
+        await Ready();
+        var before = await State();
+        await Post("general", "Owner", "!setupmynewdiscord");
+        await WaitFor(async () => Count(await State(), StatsChannel) == Count(before, StatsChannel) + 2 && Prompts(await State()) == Prompts(before) + 1);
+        var state = await State();
+        foreach (var role in new[] { "Administartors", "Moderators", "Server Boosters", "Guild Master" })
+            Assert.Contains(state["roles"]!.AsArray(), r => (string?)r!["name"] == role);
+        Assert.Equal(2, state["roles"]!.AsArray().Count(r => (string?)r!["name"] == "Streamers"));
+        var categories = state["channels"]!.AsArray().Where(c => (int)c!["type"]! == 4 && c["overwrites"]!.AsArray().Count == 1).Select(c => (string)c!["name"]!).ToList();
+        Assert.Equal(new[] { "INFO", "TICKET", "COMMUNITY", "LANGUAGES", $"{ServerName} STUFF", "LOG" }, categories);
+        var placed = state["channels"]!.AsArray().Where(c => (int)c!["type"]! == 0 && c["category"] != null && c["overwrites"]!.AsArray().Count == 1).ToList();
+        Assert.Equal(39, placed.Count);
+        Assert.All(placed, c => Assert.Equal(
+            state["channels"]!.AsArray().Single(k => (string?)k!["id"] == (string?)c["parent_id"])!["overwrites"]!.ToJsonString(), c["overwrites"]!.ToJsonString()));
+        Assert.Equal("TICKET", (string?)placed.Single(c => (string?)c["name"] == "create-dm-ticket")["category"]);
+        Assert.Equal("LOG", (string?)placed.Single(c => (string?)c["name"] == "welcome")["category"]);
+    }
+
+    [Fact]
+    public async Task J8_StatsChannelsCreated()
+    {
+        await Ready();
+        int before = Count(await State(), StatsChannel);
+        await Post("general", "Owner", "!createserverstatschannels");
+        await WaitFor(async () => Count(await State(), StatsChannel) == before + 2);
+    }
+
+    [Fact]
+    public async Task J9_TicketPromptSent()
+    {
+        await Ready();
+        int before = Prompts(await State());
+        await Post("general", "Owner", "!sendticketinitmessage");
+        await WaitFor(async () => Prompts(await State()) == before + 1);
+    }
+
+    [Fact]
+    public async Task J4_J8_J9_OthersAreIgnored()
+    {
+        await Ready();
+        var before = await State();
+        foreach (var command in new[] { "!setupmynewdiscord", "!createserverstatschannels", "!sendticketinitmessage" })
+            await Post("general", "Player", command);
+        await Handled("general");
+        var after = await State();
+        Assert.Equal(before["roles"]!.AsArray().Count, after["roles"]!.AsArray().Count);
+        Assert.Equal(Count(before, StatsChannel), Count(after, StatsChannel));
+        Assert.Equal(Prompts(before), Prompts(after));
+    }
+}
+
+public class TicketTests
+{
+    static async Task<JsonNode?> Ticket(string user) =>
+        (await State())["channels"]!.AsArray().FirstOrDefault(c => ((string)c!["name"]!).StartsWith("ticket-") && c["overwrites"]!.AsArray().Any(o => (string?)o!["id"] == user && (int)o["type"]! == 1)
+            && c["messages"]!.AsArray().Any(m => m!["reactions"]!["🔒"] != null));
+
+    static async Task Open(string username, string emoji)
+    {
+        var id = await Post("create-dm-ticket", username, "I need help");
+        await React(TicketChannel, id, username, emoji);
+    }
+
+    [Fact]
+    public async Task J14_TicketOpensOncePerMember()
+    {
+        await Ready();
+        await Open("Player", "📩");
+        await WaitFor(async () => await Ticket(Player) != null);
+        var ticket = (await Ticket(Player))!;
+        int row = Convert.ToInt32(await Sql("SELECT TOP 1 ID FROM SRO_VT_LOG.dbo._DiscordTicket where USERNAME = 'Player' and ISActive = 1 order by ID DESC"));
+        Assert.Equal($"ticket-{row:0000}", (string?)ticket["name"]);
+        Assert.Equal("TICKET", (string?)ticket["category"]);
+        Assert.Contains(ticket["overwrites"]!.AsArray(), o => (string?)o!["id"] == "200000000000000001" && (string?)o["deny"] == "1024");
+        Assert.Equal("ManagerBot", (string?)ticket["messages"]![0]!["reactions"]!["🔒"]![0]);
+
+        await Open("Player", "🙋");
+        await WaitFor(async () => Convert.ToInt32(await Sql("SELECT COUNT(ID) FROM SRO_VT_LOG.dbo._DiscordTicket where USERNAME = 'Player'")) == 2);
+        await Handled("general");
+        Assert.Single((await State())["channels"]!.AsArray(), c => ((string)c!["name"]!).StartsWith("ticket-") && c["overwrites"]!.ToJsonString().Contains(Player));
+    }
+
+    [Fact]
+    public async Task J15_LockClosesTicketAndAllowsAnother()
+    {
+        await Ready();
+        await Open("Streamer", "📩");
+        await WaitFor(async () => await Ticket(Streamer) != null);
+        var ticket = (await Ticket(Streamer))!;
+        await React((string)ticket["id"]!, (string)ticket["messages"]![0]!["id"]!, "Streamer", "🔒");
+        await WaitFor(async () => await Ticket(Streamer) == null);
+        await WaitFor(async () => Convert.ToInt32(await Sql("SELECT COUNT(ID) FROM SRO_VT_LOG.dbo._DiscordTicket where USERNAME = 'Streamer' and ISActive = 1")) == 0);
+        await Open("Streamer", "🙋");
+        await WaitFor(async () => await Ticket(Streamer) != null);
+    }
+}
+
+public class QueueTests
+{
+    [Fact]
+    public async Task J16_QueuedAnnouncementAsEmbedOrText()
+    {
+        await Ready();
+        await Sql("INSERT INTO SRO_VT_LOG.dbo._DiscordAPI (Message, IMG, Descr, Channel_Name, Mention, ISsent, Time) VALUES ('Maintenance tonight', NULL, 'Back at 20:00/NLSee you there', 'general', 1, 0, '2026-01-02 10:00')");
+        await Sql("INSERT INTO SRO_VT_LOG.dbo._DiscordAPI (Message, IMG, Descr, Channel_Name, Mention, ISsent, Time) VALUES ('Double drop weekend', NULL, NULL, 'general', 0, 0, '2026-01-01 10:00')");
+        await WaitFor(async () => Convert.ToInt32(await Sql("SELECT COUNT(ID) FROM SRO_VT_LOG.dbo._DiscordAPI where ISsent = 1")) == 2);
+        await WaitFor(async () => Messages(await State(), "general").Any(m => Embed.By(m) && (string?)m["content"] == "Double drop weekend"));
+        var general = Messages(await State(), "general").ToList();
+        Assert.Equal("Back at 20:00\nSee you there", Embed.Description(general.Single(m => Embed.Author(m) == "Maintenance tonight")));
+        Assert.Contains(general, m => Embed.By(m) && (string?)m["content"] == "@everyone");
+    }
+
+    [Fact]
+    public async Task J17_QueuedPollWithThreeReactions()
+    {
+        await Ready();
+        await Sql("INSERT INTO SRO_VT_LOG.dbo._DiscordPoll (Question, Answer1, Answer2, Channel_Name, Issent) VALUES ('Open a new map?', 'Yes', 'No', 'general', 0)");
+        var id = Convert.ToInt32(await Sql("SELECT TOP 1 ID FROM SRO_VT_LOG.dbo._DiscordPoll order by ID DESC"));
+        await WaitFor(async () => Messages(await State(), "general").Any(m => Embed.Author(m) == $"{ServerName} POLL #{id}" && m["reactions"]!.AsObject().Count == 3));
+        var poll = Messages(await State(), "general").Single(m => Embed.Author(m) == $"{ServerName} POLL #{id}");
+        Assert.Equal(new[] { "👍", "👎", "🙍" }, poll["reactions"]!.AsObject().Select(r => r.Key));
+        Assert.StartsWith("Question:=Open a new map?|1-=:thumbsup_tone1:Yes|2-=:thumbsdown_tone1:No", Embed.Fields(poll));
+        await WaitFor(async () => Convert.ToInt32(await Sql($"SELECT Issent FROM SRO_VT_LOG.dbo._DiscordPoll where ID = {id}")) == 1);
+    }
+}
+
+public class GiveawayTests
+{
+    static async Task<JsonNode?> Giveaway(string prize) => Messages(await State(), "giveaways").FirstOrDefault(m => Embed.Author(m) == prize);
+
+    [Fact]
+    public async Task J18_QueuedGiveawayDrawsWinnerFromReactions()
+    {
+        await Ready();
+        await Sql("INSERT INTO SRO_VT_LOG.dbo._DiscordGiveaway (NUMBER_WINNERS, TIME_RUNTIME, REWARD_TYPE, REWARD_AMOUNT, ISsent) VALUES (1, '1m', 'Silk', 50, 0)");
+        await WaitFor(async () => await Giveaway("1x will win 50 Silk") is { } m && m["reactions"]!["🏆"] != null);
+        var message = (await Giveaway("1x will win 50 Silk"))!;
+        var channel = Channels(await State(), "giveaways").Single(c => c["messages"]!.AsArray().Any(m => (string?)m!["id"] == (string?)message["id"]));
+        await React((string)channel["id"]!, (string)message["id"]!, "Player", "🏆");
+        await WaitFor(async () => Messages(await State(), "giveaways").Any(m => (string?)m["id"] == (string?)message["id"] && Embed.Fields(m) == $"Winner #1=<@{Player}>"), 240);
+        Assert.Contains((await State())["dms"]!["Player"]!.AsArray(), m => ((string)m!["content"]!).StartsWith("Congratulations! you have won giveaway"));
+        await WaitFor(async () => Convert.ToInt32(await Sql("SELECT COUNT(ID) FROM SRO_VT_LOG.dbo._DiscordGiveaway where ISsent = 1")) == 1);
+    }
+}
+
+public class ScheduledGiveawayTests
+{
+    static async Task<JsonNode?> Giveaway(string prize) => Messages(await State(), "giveaways").FirstOrDefault(m => Embed.Author(m) == prize);
+
+    [Fact]
+    public async Task J19_ScheduledGiveawayEndsWithoutWinnersWhenNobodyEntered()
+    {
+        await Ready();
+        await WaitFor(async () => await Giveaway("1x will win 777 Gold") != null, 240);
+        var id = (string?)(await Giveaway("1x will win 777 Gold"))!["id"];
+        await WaitFor(async () => Messages(await State(), "giveaways").Any(m => (string?)m["id"] == id && Embed.Description(m) == "Event ended without winners!"), 240);
+    }
+}
+
+public class StatsTests
+{
+    [Fact]
+    public async Task J20_StatsChannelsShowOnlinePlayersAndAccounts()
+    {
+        await Ready();
+        await WaitFor(async () =>
+        {
+            var state = await State();
+            return Channels(state, "Players Online: 2").Any() && Channels(state, "Created Accounts: 3").Any();
+        }, 240);
+    }
+}
