@@ -160,7 +160,7 @@ public class ForwardingUserTests
 {
     static int Count(JsonObject state, Func<JsonNode, bool> channel) => state["channels"]!.AsArray().Count(c => channel(c!));
     static bool StatsChannel(JsonNode c) => (int)c["type"]! == 2 && c["overwrites"]!.AsArray().Any(o => (string?)o!["allow"] == "1024" && (string?)o["deny"] == "1048576");
-    static int Prompts(JsonObject state) => state["channels"]!.AsArray().Sum(c => c!["messages"]!.AsArray().Count(m => (string?)Embed.First(m!)?["title"] == "react to create ticket" && m["reactions"]!["📩"] != null));
+    static int Prompts(JsonObject state) => state["channels"]!.AsArray().Sum(c => c!["messages"]!.AsArray().Count(m => (string?)Embed.First(m!)?["title"] == "react to create ticket" && m!["reactions"]!["📩"] != null));
 
     [Fact]
     public async Task J4_SetupBuildsRolesCategoriesChannelsAndStats()
@@ -175,7 +175,7 @@ public class ForwardingUserTests
         Assert.Equal(2, state["roles"]!.AsArray().Count(r => (string?)r!["name"] == "Streamers"));
         var categories = state["channels"]!.AsArray().Where(c => (int)c!["type"]! == 4 && c["overwrites"]!.AsArray().Count == 1).Select(c => (string)c!["name"]!).ToList();
         Assert.Equal(new[] { "INFO", "TICKET", "COMMUNITY", "LANGUAGES", $"{ServerName} STUFF", "LOG" }, categories);
-        var placed = state["channels"]!.AsArray().Where(c => (int)c!["type"]! == 0 && c["category"] != null && c["overwrites"]!.AsArray().Count == 1).ToList();
+        var placed = state["channels"]!.AsArray().Where(c => (int)c!["type"]! == 0 && c["category"] != null && c["overwrites"]!.AsArray().Count == 1).Select(c => c!).ToList();
         Assert.Equal(39, placed.Count);
         Assert.All(placed, c => Assert.Equal(
             state["channels"]!.AsArray().Single(k => (string?)k!["id"] == (string?)c["parent_id"])!["overwrites"]!.ToJsonString(), c["overwrites"]!.ToJsonString()));
