@@ -169,11 +169,12 @@ SHOW_TOTAL_ACCOUNTS_CREATED=true
     public static async Task<string> Join(string username) =>
         (string)(await (await http.PostAsJsonAsync("members", new { username })).Content.ReadFromJsonAsync<JsonObject>())!["id"]!;
 
-    // Posts LINKS_COMMAND and waits for its answer: the bot handles messages in order, so all before it are handled.
-    public static async Task Handled(string channel)
+    // Posts an unknown CHARINFOR_COMMAND as a member and waits for the answer naming that member: the bot handles
+    // messages and reactions in order, so all sent before it are handled.
+    public static async Task Handled(string author, string authorId)
     {
-        var id = ulong.Parse(await Post(channel, "Player", "!links"));
-        await WaitFor(async () => Messages(await State(), channel).Any(m => ulong.Parse((string)m["id"]!) > id && (string?)m["embeds"]!.AsArray().FirstOrDefault()?["author"]?["name"] == $"Official {ServerName} Links!"));
+        var id = ulong.Parse(await Post("general", author, "!charinfo Nobody"));
+        await WaitFor(async () => Messages(await State(), "general").Any(m => ulong.Parse((string)m["id"]!) > id && (string?)m["content"] == $"No character was found with that name <@{authorId}>"));
     }
 
     public static async Task<object?> Sql(string query)

@@ -90,7 +90,8 @@ public class MemberTests
     public async Task J10_LinksEmbed()
     {
         await Ready();
-        await Handled("general");
+        var id = await Post("general", "Player", "!links");
+        await WaitFor(async () => Messages(await State(), "general").Any(m => ulong.Parse((string)m["id"]!) > ulong.Parse(id) && Embed.Author(m) == $"Official {ServerName} Links!"));
         var links = Messages(await State(), "general").Last(m => Embed.Author(m) == $"Official {ServerName} Links!");
         Assert.Equal("Discord=[click here](https://discord.gg/testsro)|Elitepvpers=[click here](https://www.elitepvpers.com/testsro)|Facebook=[click here](https://www.facebook.com/testsro)|"
             + "Website=[click here](https://www.example.com)|Downloads=Mega: [clickhere](https://mega.nz/testsro)\nDrive: [clickhere](https://drive.google.com/testsro)\nFiles: [clickhere](https://files.fm/testsro)", Embed.Fields(links));
@@ -103,7 +104,7 @@ public class MemberTests
         await Post("general", "Player", "!live twitch.tv/notastreamer");
         await Post("general", "Streamer", "!live twitch.tv/streamer");
         await WaitFor(async () => Messages(await State(), "streamer").Any(m => (string?)m["content"] == $"@everyone <@{Streamer}> Just Went Live! twitch.tv/streamer"));
-        await Handled("general");
+        await Handled("Moderator", Moderator);
         Assert.DoesNotContain(Messages(await State(), "streamer"), m => ((string)m["content"]!).Contains("notastreamer"));
     }
 
@@ -208,7 +209,7 @@ public class ForwardingUserTests
         var before = await State();
         foreach (var command in new[] { "!setupmynewdiscord", "!createserverstatschannels", "!sendticketinitmessage" })
             await Post("general", "Player", command);
-        await Handled("general");
+        await Handled("Streamer", Streamer);
         var after = await State();
         Assert.Equal(before["roles"]!.AsArray().Count, after["roles"]!.AsArray().Count);
         Assert.Equal(Count(before, StatsChannel), Count(after, StatsChannel));
@@ -243,7 +244,7 @@ public class TicketTests
 
         await Open("Player", "🙋");
         await WaitFor(async () => Convert.ToInt32(await Sql("SELECT COUNT(ID) FROM SRO_VT_LOG.dbo._DiscordTicket where USERNAME = 'Player'")) == 2);
-        await Handled("general");
+        await Handled("Owner", Owner);
         Assert.Single((await State())["channels"]!.AsArray(), c => ((string)c!["name"]!).StartsWith("ticket-") && c["overwrites"]!.ToJsonString().Contains(Player));
     }
 
