@@ -58,7 +58,7 @@ public class MemberTests
     {
         await Ready();
         var id = await Join("Newcomer");
-        await WaitFor(async () => Messages(await State(), "welcome").Any(m => (string?)m["content"] == $"Welcome <@{id}> to the server!") && (await State())["dms"]!["Newcomer"] != null);
+        await WaitFor(async () => Messages(await State(), "welcome").Any(m => (string?)m["content"] == $"Welcome <@{id}> to the server!") && (await State())["dms"]!["Newcomer"]?.AsArray().Count > 0);
         var dm = (await State())["dms"]!["Newcomer"]!.AsArray().Single()!;
         Assert.StartsWith($"Welcome to {ServerName}", (string?)dm["content"]);
         Assert.Equal($"Official {ServerName} Links!", Embed.Author(dm));
@@ -151,7 +151,8 @@ public class DatabaseCommandTests
         await Ready();
         await Post("general", "Player", "!charinfo Hero");
         await Post("general", "Player", "!charinfo Nobody");
-        await WaitFor(async () => Messages(await State(), "general").Any(m => (string?)m["content"] == $"No character was found with that name <@{Player}>"));
+        await WaitFor(async () => Messages(await State(), "general").Any(m => (string?)m["content"] == $"No character was found with that name <@{Player}>")
+            && Messages(await State(), "general").Any(m => Embed.Author(m) == "Hero"));
         var profile = Messages(await State(), "general").Single(m => Embed.Author(m) == "Hero");
         Assert.Equal("Status=:white_check_mark:|Level=110|Strength=300|Intellect=45|SP=5000|Gold=123456789|Job Type=Hunter|Guild=Legends", Embed.Fields(profile));
     }
@@ -272,10 +273,9 @@ public class QueueTests
         await Sql("INSERT INTO SRO_VT_LOG.dbo._DiscordAPI (Message, IMG, Descr, Channel_Name, Mention, ISsent, Time) VALUES ('Maintenance tonight', NULL, 'Back at 20:00/NLSee you there', 'general', 1, 0, '2026-01-02 10:00')");
         await Sql("INSERT INTO SRO_VT_LOG.dbo._DiscordAPI (Message, IMG, Descr, Channel_Name, Mention, ISsent, Time) VALUES ('Double drop weekend', NULL, NULL, 'general', 0, 0, '2026-01-01 10:00')");
         await WaitFor(async () => Convert.ToInt32(await Sql("SELECT COUNT(ID) FROM SRO_VT_LOG.dbo._DiscordAPI where ISsent = 1")) == 2);
-        await WaitFor(async () => Messages(await State(), "general").Any(m => Embed.By(m) && (string?)m["content"] == "Double drop weekend"));
-        var general = Messages(await State(), "general").ToList();
-        Assert.Equal("Back at 20:00\nSee you there", Embed.Description(general.Single(m => Embed.Author(m) == "Maintenance tonight")));
-        Assert.Contains(general, m => Embed.By(m) && (string?)m["content"] == "@everyone");
+        await WaitFor(async () => Messages(await State(), "general").Count(m => Embed.By(m) && ((string?)m["content"] == "Double drop weekend" || (string?)m["content"] == "@everyone"
+            || Embed.Author(m) == "Maintenance tonight")) == 3);
+        Assert.Equal("Back at 20:00\nSee you there", Embed.Description(Messages(await State(), "general").Single(m => Embed.Author(m) == "Maintenance tonight")));
     }
 
     [Fact]
