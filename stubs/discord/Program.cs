@@ -26,9 +26,7 @@ app.Map("/gateway", async (HttpContext ctx) =>
 var api = app.MapGroup("/api/v10");
 api.MapGet("/gateway/bot", () => Results.Json(new { url = $"ws://127.0.0.1:{port}/gateway", shards = 1,
     session_start_limit = new { total = 1000, remaining = 1000, reset_after = 0, max_concurrency = 1 } }));
-api.MapGet("/gateway", () => Results.Json(new { url = $"ws://127.0.0.1:{port}/gateway" }));
 api.MapPost("/channels/{cid}/messages", async (string cid, HttpRequest req) => { var b = await Body(req); return guild.Do(() => guild.SendMessage(cid, guild.BotId, b)); });
-api.MapGet("/channels/{cid}/messages/{mid}", (string cid, string mid) => guild.Do(() => guild.Message(cid, mid)));
 api.MapPatch("/channels/{cid}/messages/{mid}", async (string cid, string mid, HttpRequest req) => { var b = await Body(req); return guild.Do(() => guild.EditMessage(cid, mid, b)); });
 api.MapDelete("/channels/{cid}/messages/{mid}", (string cid, string mid) => guild.Do(() => guild.DeleteMessage(cid, mid)));
 api.MapPut("/channels/{cid}/messages/{mid}/reactions/{emoji}/{user}", (string cid, string mid, string emoji, string user) =>
@@ -38,7 +36,6 @@ api.MapDelete("/channels/{cid}/messages/{mid}/reactions/{emoji}/{user}", (string
 api.MapGet("/channels/{cid}/messages/{mid}/reactions/{emoji}", (string cid, string mid, string emoji, int? limit, ulong? after) =>
     guild.Do(() => guild.ReactionUsers(cid, mid, emoji, limit ?? 25, after ?? 0)));
 api.MapPost("/users/@me/channels", async (HttpRequest req) => { var b = await Body(req); return guild.Do(() => guild.OpenDm(b["recipient_id"]!.ToString())); });
-api.MapGet("/users/@me", () => guild.Do(() => guild.User(guild.BotId)));
 api.MapPost("/guilds/{gid}/roles", async (HttpRequest req) => { var b = await Body(req); return guild.Do(() => guild.CreateRole(b)); });
 api.MapPost("/guilds/{gid}/channels", async (HttpRequest req) => { var b = await Body(req); return guild.Do(() => guild.CreateChannel(b)); });
 api.MapGet("/channels/{cid}", (string cid) => guild.Do(() => guild.Channel(cid)));
@@ -162,7 +159,6 @@ class Guild
         lock (gate) return users.Values.FirstOrDefault(u => (string)u["username"]! == name) is { } u ? (string)u["id"]! : throw new NotFound("Member");
     }
 
-    public JsonObject User(string id) { lock (gate) return users.TryGetValue(id, out var u) ? (JsonObject)u.DeepClone() : throw new NotFound("User"); }
     public JsonObject Channel(string cid) { lock (gate) return (JsonObject)Ch(cid).DeepClone(); }
 
     // A message as Discord sends it: the member goes along on guild messages dispatched over the gateway.
@@ -203,8 +199,6 @@ class Guild
         Dispatch("MESSAGE_CREATE", Render(m, true));
         lock (gate) return Render(m);
     }
-
-    public object Message(string cid, string mid) { lock (gate) return Render(Msg(cid, mid)); }
 
     public object EditMessage(string cid, string mid, JsonObject body)
     {
