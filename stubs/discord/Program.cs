@@ -5,7 +5,6 @@
 // Usage: dotnet run -- [port]   (port 5080 unless given)
 using System.Net.WebSockets;
 using System.Text;
-using System.Text.Json;
 using System.Text.Json.Nodes;
 
 int port = args.Length > 0 && int.TryParse(args[0], out var p) ? p : 5080;
@@ -108,7 +107,7 @@ class Guild
         try
         {
             var result = action();
-            return result == null ? Results.NoContent() : Results.Text(result is JsonNode n ? n.ToJsonString() : JsonSerializer.Serialize(result), "application/json");
+            return result == null ? Results.NoContent() : Results.Text(((JsonNode)result).ToJsonString(), "application/json");
         }
         catch (NotFound e) { return Results.Json(new { message = "Unknown " + e.Message, code = 10003 }, statusCode: 404); }
     }

@@ -12,6 +12,7 @@ static class Embed
     public static string? Image(JsonNode m) => (string?)First(m)?["image"]?["url"];
     public static string Fields(JsonNode m) => string.Join("|", First(m)?["fields"]?.AsArray().Select(f => $"{f!["name"]}={f["value"]}") ?? []);
     public static bool By(JsonNode m, string bot = "ManagerBot") => (string?)m["author"] == bot;
+    public static async Task<JsonNode?> Giveaway(string prize) => Messages(await State(), "giveaways").FirstOrDefault(m => Author(m) == prize);
 }
 
 public class StartTests
@@ -230,13 +231,18 @@ public class TicketTests
         await React(TicketChannel, id, username, emoji);
     }
 
+    static async Task<JsonNode> OpenTicket(string username, string userId)
+    {
+        await Open(username, "📩");
+        await WaitFor(async () => await Ticket(userId) != null);
+        return (await Ticket(userId))!;
+    }
+
     [Fact]
     public async Task J14_TicketOpensOncePerMember()
     {
         await Ready();
-        await Open("Player", "📩");
-        await WaitFor(async () => await Ticket(Player) != null);
-        var ticket = (await Ticket(Player))!;
+        var ticket = await OpenTicket("Player", Player);
         int row = Convert.ToInt32(await Sql("SELECT TOP 1 ID FROM SRO_VT_LOG.dbo._DiscordTicket where USERNAME = 'Player' and ISActive = 1 order by ID DESC"));
         Assert.Equal($"ticket-{row:0000}", (string?)ticket["name"]);
         Assert.Equal("TICKET", (string?)ticket["category"]);
@@ -253,9 +259,7 @@ public class TicketTests
     public async Task J15_LockClosesTicketAndAllowsAnother()
     {
         await Ready();
-        await Open("Streamer", "📩");
-        await WaitFor(async () => await Ticket(Streamer) != null);
-        var ticket = (await Ticket(Streamer))!;
+        var ticket = await OpenTicket("Streamer", Streamer);
         await React((string)ticket["id"]!, (string)ticket["messages"]![0]!["id"]!, "Streamer", "🔒");
         await WaitFor(async () => await Ticket(Streamer) == null);
         await WaitFor(async () => Convert.ToInt32(await Sql("SELECT COUNT(ID) FROM SRO_VT_LOG.dbo._DiscordTicket where USERNAME = 'Streamer' and ISActive = 1")) == 0);
@@ -294,15 +298,13 @@ public class QueueTests
 
 public class GiveawayTests
 {
-    static async Task<JsonNode?> Giveaway(string prize) => Messages(await State(), "giveaways").FirstOrDefault(m => Embed.Author(m) == prize);
-
     [Fact]
     public async Task J18_QueuedGiveawayDrawsWinnerFromReactions()
     {
         await Ready();
         await Sql("INSERT INTO SRO_VT_LOG.dbo._DiscordGiveaway (NUMBER_WINNERS, TIME_RUNTIME, REWARD_TYPE, REWARD_AMOUNT, ISsent) VALUES (1, '1m', 'Silk', 50, 0)");
-        await WaitFor(async () => await Giveaway("1x will win 50 Silk") is { } m && m["reactions"]!["🏆"] != null);
-        var message = (await Giveaway("1x will win 50 Silk"))!;
+        await WaitFor(async () => await Embed.Giveaway("1x will win 50 Silk") is { } m && m["reactions"]!["🏆"] != null);
+        var message = (await Embed.Giveaway("1x will win 50 Silk"))!;
         var channel = Channels(await State(), "giveaways").Single(c => c["messages"]!.AsArray().Any(m => (string?)m!["id"] == (string?)message["id"]));
         await React((string)channel["id"]!, (string)message["id"]!, "Player", "🏆");
         await WaitFor(async () => Messages(await State(), "giveaways").Any(m => (string?)m["id"] == (string?)message["id"] && Embed.Fields(m) == $"Winner #1=<@{Player}>"), 240);
@@ -313,14 +315,12 @@ public class GiveawayTests
 
 public class ScheduledGiveawayTests
 {
-    static async Task<JsonNode?> Giveaway(string prize) => Messages(await State(), "giveaways").FirstOrDefault(m => Embed.Author(m) == prize);
-
     [Fact]
     public async Task J19_ScheduledGiveawayEndsWithoutWinnersWhenNobodyEntered()
     {
         await Ready();
-        await WaitFor(async () => await Giveaway("1x will win 777 Gold") != null, 240);
-        var id = (string?)(await Giveaway("1x will win 777 Gold"))!["id"];
+        await WaitFor(async () => await Embed.Giveaway("1x will win 777 Gold") != null, 240);
+        var id = (string?)(await Embed.Giveaway("1x will win 777 Gold"))!["id"];
         await WaitFor(async () => Messages(await State(), "giveaways").Any(m => (string?)m["id"] == id && Embed.Description(m) == "Event ended without winners!"), 240);
     }
 }
