@@ -32,121 +32,121 @@ namespace alvolix
                 {
                     if (read[i] == "[MSSQL INFORMATION]")
                     {
-                        string[] str = read[i + 1].Split('=');
+                        string[] str = read[i + 1].Split('=', 2);
                         main.MSSQL_NAME = str[1];
-                        str = read[i + 2].Split('=');
+                        str = read[i + 2].Split('=', 2);
                         main.MSSQL_USER = str[1];
-                        str = read[i + 3].Split('=');
+                        str = read[i + 3].Split('=', 2);
                         main.MSSQL_PW = str[1];
-                        str = read[i + 4].Split('=');
+                        str = read[i + 4].Split('=', 2);
                         main.MSSQL_SHARD_DB = str[1];
-                        str = read[i + 5].Split('=');
+                        str = read[i + 5].Split('=', 2);
                         main.MSSQL_LOG_DB = str[1];
 
                     }
                     if (read[i] == "[DISCORD INFORMATION]")
                     {
-                        string[] str = read[i + 1].Split('=');
+                        string[] str = read[i + 1].Split('=', 2);
                         main.DISCORD_TOKEN = str[1];
-                        str = read[i + 2].Split('=');
+                        str = read[i + 2].Split('=', 2);
                         main.DISCORD_API_URL = str[1];
                     }
                     if (read[i] == "[SERVER INFORMATION]")
                     {
-                        string[] str = read[i + 1].Split('=');
+                        string[] str = read[i + 1].Split('=', 2);
                         main.SERVER_NAME = str[1];
-                        str = read[i + 2].Split('=');
+                        str = read[i + 2].Split('=', 2);
                         main.GAME_LOGO_DIRECTLINK = str[1];
-                        str = read[i + 3].Split('=');
+                        str = read[i + 3].Split('=', 2);
                         main.IMAGE_LINKS = str[1];
                     }
                     if (read[i] == "[DISCORD SETTINGS]")
                     {
-                        string[] str = read[i + 1].Split('=');
+                        string[] str = read[i + 1].Split('=', 2);
                         main.SEND_WELCOME_MESSAGE_PRIVATE = str[1];
-                        str = read[i + 2].Split('=');
+                        str = read[i + 2].Split('=', 2);
                         main.SEND_WELCOME_MESSAGE_CHANNEL = str[1];
-                        str = read[i + 3].Split('=');
+                        str = read[i + 3].Split('=', 2);
                         main.WELCOME_MESSAGE_CHANNEL_NAME = str[1];
-                        str = read[i + 4].Split('=');
+                        str = read[i + 4].Split('=', 2);
                         main.DELETE_MESSAGE_BADWORDS = str[1];
-                        str = read[i + 5].Split('=');
+                        str = read[i + 5].Split('=', 2);
                         main.DELETE_MESSAGE_LINKS = str[1];
-                        str = read[i + 6].Split('=');
+                        str = read[i + 6].Split('=', 2);
                         main.COMMANDS_COMMAND = str[1];
-                        str = read[i + 7].Split('=');
+                        str = read[i + 7].Split('=', 2);
                         main.CHARINFOR_COMMAND = str[1];
-                        str = read[i + 8].Split('=');
+                        str = read[i + 8].Split('=', 2);
                         main.LINKS_COMMAND = str[1];
-                        str = read[i + 9].Split('=');
+                        str = read[i + 9].Split('=', 2);
                         main.FACEBOOK_LINK = str[1];
-                        str = read[i + 10].Split('=');
+                        str = read[i + 10].Split('=', 2);
                         main.DISCORD_LINK = str[1];
-                        str = read[i + 11].Split('=');
+                        str = read[i + 11].Split('=', 2);
                         main.WEBSITE_LINK = str[1];
-                        str = read[i + 12].Split('=');
+                        str = read[i + 12].Split('=', 2);
                         main.ELITEPVPERS_LINK = str[1];
-                        str = read[i + 13].Split('=');
+                        str = read[i + 13].Split('=', 2);
                         main.MEGA_DOWNLOAD_LINK = str[1];
-                        str = read[i + 14].Split('=');
+                        str = read[i + 14].Split('=', 2);
                         main.GOOGLEDRIVE_DOWNLOAD_LINK = str[1];
-                        str = read[i + 15].Split('=');
+                        str = read[i + 15].Split('=', 2);
                         main.FILESFM_DOWNLOAD_LINK = str[1];
-                        str = read[i + 16].Split('=');
+                        str = read[i + 16].Split('=', 2);
                         main.AVATAR_COMMAND = str[1];
-                        str = read[i + 17].Split('=');
+                        str = read[i + 17].Split('=', 2);
                         main.FORWARDING_USERNAME = str[1];
 
                     }
                     if (read[i] == "[SUGGESTION REACTION]")
                     {
-                        string[] str = read[i + 1].Split('=');
+                        string[] str = read[i + 1].Split('=', 2);
                         main.ALLOW_BOT_REACTION_SUGGESTION = str[1];
-                        str = read[i + 2].Split('=');
+                        str = read[i + 2].Split('=', 2);
                         main.SUGGESTION_CHANNEL_NAME = str[1];
                     }
                     if (read[i] == "[TICKET SYSTEM]")
                     {
-                        string[] str = read[i + 1].Split('=');
+                        string[] str = read[i + 1].Split('=', 2);
                         main.ALLOW_TICKET_SYSTEM = str[1];
-                        str = read[i + 2].Split('=');
+                        str = read[i + 2].Split('=', 2);
                         main.TICKET_SYSTEM_CHANNEL_NAME = str[1];
 
                     }
                     if (read[i] == "[GIVEAWAY SYSTEM]")
                     {
-                        string[] str = read[i + 1].Split('=');
+                        string[] str = read[i + 1].Split('=', 2);
                         main.ALLOW_CUSTOM_GIVEAWAY = str[1];
-                        str = read[i + 2].Split('=');
+                        str = read[i + 2].Split('=', 2);
                         main.ALLOW_SCHEDULED_GIVEAWAY = str[1];
-                        str = read[i + 3].Split('=');
+                        str = read[i + 3].Split('=', 2);
                         main.SCHEDULED_GIVEAWAY_NUMBER_WINNERS = str[1];
-                        str = read[i + 4].Split('=');
+                        str = read[i + 4].Split('=', 2);
                         main.SCHEDULED_GIVEAWAY_REWARD_TYPE = str[1];
-                        str = read[i + 5].Split('=');
+                        str = read[i + 5].Split('=', 2);
                         main.SCHEDULED_GIVEAWAY_REWARD_AMOUNT = str[1];
-                        str = read[i + 6].Split('=');
+                        str = read[i + 6].Split('=', 2);
                         main.SCHEDULED_GIVEAWAY_STARTTIME = str[1];
-                        str = read[i + 7].Split('=');
+                        str = read[i + 7].Split('=', 2);
                         main.SCHEDULED_GIVEAWAY_RUNTIME = str[1];
-                        str = read[i + 8].Split('=');
+                        str = read[i + 8].Split('=', 2);
 
                     }
                     if (read[i] == "[LIVE STREAMERS]")
                     {
-                        string[] str = read[i + 1].Split('=');
+                        string[] str = read[i + 1].Split('=', 2);
                         main.ALLOW_LIVE_STREAMERS = str[1];
-                        str = read[i + 2].Split('=');
+                        str = read[i + 2].Split('=', 2);
                         main.LIVE_STREAMERS_CHANNEL = str[1];
-                        str = read[i + 3].Split('=');
+                        str = read[i + 3].Split('=', 2);
                         main.LIVE_STREAMER_ROLE = str[1];
 
                     }
                     if (read[i] == "[ONLINE SETTINGS]")
                     {
-                        string[] str = read[i + 1].Split('=');
+                        string[] str = read[i + 1].Split('=', 2);
                         main.SHOW_ONLINE_PLAYERS = str[1];
-                        str = read[i + 2].Split('=');
+                        str = read[i + 2].Split('=', 2);
                         main.SHOW_TOTAL_ACCOUNTS_CREATED = str[1];
 
                     }
@@ -506,7 +506,7 @@ namespace alvolix
                                     Message = (string)reader[1];
                                     IMG = (string)reader[2];
                                     Descr = (string)reader[3];
-                                    Channel_Name = (string)reader[4];
+                                    Channel_Name = Convert.ToString(reader[4]);
                                     Mention = (int)reader[5];
                                     ISsent = (int)reader[6];
                                 }
@@ -516,7 +516,7 @@ namespace alvolix
                                     Message = (string)reader[1];
                                     IMG = string.Empty;
                                     Descr = string.Empty;
-                                    Channel_Name = (string)reader[4];
+                                    Channel_Name = Convert.ToString(reader[4]);
                                     Mention = (int)reader[5];
                                     ISsent = (int)reader[6];
                                 }
@@ -526,7 +526,7 @@ namespace alvolix
                                     Message = (string)reader[1];
                                     IMG = string.Empty;
                                     Descr = (string)reader[3];
-                                    Channel_Name = (string)reader[4];
+                                    Channel_Name = Convert.ToString(reader[4]);
                                     Mention = (int)reader[5];
                                     ISsent = (int)reader[6];
                                 }
@@ -536,7 +536,7 @@ namespace alvolix
                                     Message = (string)reader[1];
                                     IMG = (string)reader[2];
                                     Descr = string.Empty;
-                                    Channel_Name = (string)reader[4];
+                                    Channel_Name = Convert.ToString(reader[4]);
                                     Mention = (int)reader[5];
                                     ISsent = (int)reader[6];
                                 }
@@ -639,12 +639,10 @@ namespace alvolix
                     using (System.Data.SqlClient.SqlCommand cmd = new System.Data.SqlClient.SqlCommand("SELECT top 1 Command FROM " + main.MSSQL_LOG_DB + ".dbo._DiscordAutoReply where Command = @message order by Command desc; ", con))
                     {
                         cmd.Parameters.AddWithValue("@message", (object)message ?? DBNull.Value);
-                        con.OpenAsync();
-                        string timestamp1 = Convert.ToString(cmd.ExecuteScalarAsync());
+                        con.Open();
+                        string timestamp1 = Convert.ToString(cmd.ExecuteScalar());
                         if (string.IsNullOrEmpty(timestamp1)) return false;
-                        var timestamp2 = DateTime.Parse(timestamp1);
-                        var differenceBetweenTimestamps = DateTime.Now.Subtract(timestamp2);
-                        return (differenceBetweenTimestamps.TotalDays <= 27);
+                        return true;
                     }
                 }
             }
@@ -771,7 +769,7 @@ namespace alvolix
                 ulong ChannelID = 0;
                 foreach (var server in DiscordAPI.Client.Guilds)
                 {
-                    foreach (SocketGuildChannel c in server.Channels.ToList())
+                    foreach (SocketVoiceChannel c in server.VoiceChannels.ToList())
                         if (c.Name.StartsWith("Players Online") || c.Name.StartsWith("Online Players"))
                             ChannelID = c.Id;
                 }
@@ -787,7 +785,7 @@ namespace alvolix
                 ulong ChannelID = 0;
                 foreach (var server in DiscordAPI.Client.Guilds)
                 {
-                    foreach (SocketGuildChannel c in server.Channels.ToList())
+                    foreach (SocketVoiceChannel c in server.VoiceChannels.ToList())
                         if (c.Name.StartsWith("Created Accounts"))
                             ChannelID = c.Id;
                 }

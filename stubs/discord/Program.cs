@@ -68,6 +68,7 @@ app.Run();
 static async Task<JsonObject> Body(HttpRequest req) => JsonNode.Parse(await new StreamReader(req.Body).ReadToEndAsync())?.AsObject() ?? new JsonObject();
 
 class NotFound(string what) : Exception(what);
+class Refused(string what, int code) : Exception(what) { public int Code => code; }
 
 class Guild
 {
@@ -76,6 +77,7 @@ class Guild
     readonly Dictionary<string, JsonObject> users = new(), members = new(), channels = new();
     readonly Dictionary<string, List<JsonObject>> messages = new();
     readonly Dictionary<string, string> dms = new(); // user id -> DM channel id
+    readonly HashSet<string> dmsClosed = new(); // members who take no direct messages from server members
     readonly List<(WebSocket ws, SemaphoreSlim lk)> sockets = new();
     JsonNode presence = new JsonObject();
     long lastId, seq;
@@ -96,6 +98,7 @@ class Guild
             users[(string)m["id"]!] = user;
             members[(string)m["id"]!] = new JsonObject { ["user"] = user.DeepClone(), ["roles"] = m["roles"]!.DeepClone(), ["joined_at"] = Now(), ["deaf"] = false, ["mute"] = false, ["flags"] = 0, ["pending"] = false };
             if ((bool?)m["bot"] == true) BotId = (string)m["id"]!;
+            if ((bool?)m["dms_closed"] == true) dmsClosed.Add((string)m["id"]!);
         }
         foreach (var c in config["channels"]!.AsArray())
             AddChannel(c!.AsObject().DeepClone().AsObject());
@@ -110,6 +113,7 @@ class Guild
             return result == null ? Results.NoContent() : Results.Text(((JsonNode)result).ToJsonString(), "application/json");
         }
         catch (NotFound e) { return Results.Json(new { message = "Unknown " + e.Message, code = 10003 }, statusCode: 404); }
+        catch (Refused e) { return Results.Json(new { message = e.Message, code = e.Code }, statusCode: 403); }
     }
 
     static string Now() => DateTimeOffset.UtcNow.ToString("yyyy-MM-ddTHH:mm:ss.fffffff+00:00");
@@ -155,7 +159,7 @@ class Guild
 
     public string MemberByName(string name)
     {
-        lock (gate) return users.Values.FirstOrDefault(u => (string)u["username"]! == name) is { } u ? (string)u["id"]! : throw new NotFound("Member");
+        lock (gate) return users.Values.FirstOrDefault(u => (string)u["username"]! == name || (string)u["id"]! == name) is { } u ? (string)u["id"]! : throw new NotFound("Member");
     }
 
     public JsonObject Channel(string cid) { lock (gate) return (JsonObject)Ch(cid).DeepClone(); }
@@ -184,6 +188,7 @@ class Guild
         lock (gate)
         {
             var c = Ch(cid);
+            if (c["recipients"]?[0]?["id"] is { } to && dmsClosed.Contains((string)to!)) throw new Refused("Cannot send messages to this user", 50007);
             m = new JsonObject
             {
                 ["id"] = NewId(), ["channel_id"] = cid, ["guild_id"] = c["guild_id"]?.DeepClone(), ["author_id"] = authorId,

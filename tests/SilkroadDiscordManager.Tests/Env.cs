@@ -15,7 +15,7 @@ namespace SilkroadDiscordManager.Tests;
 public static class Env
 {
     public const int SqlPort = 14330, DiscordPort = 5081;
-    public const string ServerName = "TestSRO", Owner = "300000000000000001", Streamer = "300000000000000002", Moderator = "300000000000000003", Player = "300000000000000004", TicketChannel = "400000000000000007";
+    public const string ServerName = "TestSRO", Owner = "300000000000000001", Streamer = "300000000000000002", Moderator = "300000000000000003", Player = "300000000000000004", Hermit = "300000000000000005", TicketChannel = "400000000000000007";
     static readonly Lazy<Task> started = new(Start);
     static readonly List<Process> processes = new();
     static readonly HttpClient http = new() { BaseAddress = new Uri($"http://127.0.0.1:{DiscordPort}/control/") };
@@ -23,7 +23,7 @@ public static class Env
 
     public static Task Ready() => started.Value;
 
-    static string Root
+    public static string Root
     {
         get
         {
@@ -33,7 +33,7 @@ public static class Env
         }
     }
 
-    static string Built(string project, string dll) =>
+    public static string Built(string project, string dll) =>
         Path.Combine(Root, project, "bin", AppContext.BaseDirectory.Contains("/Release/") ? "Release" : "Debug", "net10.0", dll);
 
     static async Task Start()
@@ -88,7 +88,7 @@ WEBSITE_LINK=https://www.example.com
 ELITEPVPERS_LINK=https://www.elitepvpers.com/testsro
 MEGA_DOWNLOAD_LINK=https://mega.nz/testsro
 GOOGLEDRIVE_DOWNLOAD_LINK=https://drive.google.com/testsro
-FILESFM_DOWNLOAD_LINK=https://files.fm/testsro
+FILESFM_DOWNLOAD_LINK=https://files.fm/f?id=testsro
 AVATAR_COMMAND=!avatar
 FORWARDING_USERNAME=Owner
 [SUGGESTION REACTION]
@@ -117,7 +117,7 @@ SHOW_TOTAL_ACCOUNTS_CREATED=true
         return Launch(Built("src", "SilkroadDiscordManager.dll"), "", dir);
     }
 
-    static Output Launch(string dll, string args, string dir)
+    public static Output Launch(string dll, string args, string dir)
     {
         var p = new Process { StartInfo = new ProcessStartInfo("dotnet", $"\"{dll}\" {args}")
             { WorkingDirectory = dir, RedirectStandardOutput = true, RedirectStandardError = true, RedirectStandardInput = true, UseShellExecute = false } };

@@ -1,3 +1,4 @@
+using System.Net.Http.Json;
 using System.Text.Json.Nodes;
 using Xunit;
 using static SilkroadDiscordManager.Tests.Env;
@@ -95,7 +96,7 @@ public class MemberTests
         await WaitFor(async () => Messages(await State(), "general").Any(m => ulong.Parse((string)m["id"]!) > ulong.Parse(id) && Embed.Author(m) == $"Official {ServerName} Links!"));
         var links = Messages(await State(), "general").Last(m => Embed.Author(m) == $"Official {ServerName} Links!");
         Assert.Equal("Discord=[click here](https://discord.gg/testsro)|Elitepvpers=[click here](https://www.elitepvpers.com/testsro)|Facebook=[click here](https://www.facebook.com/testsro)|"
-            + "Website=[click here](https://www.example.com)|Downloads=Mega: [clickhere](https://mega.nz/testsro)\nDrive: [clickhere](https://drive.google.com/testsro)\nFiles: [clickhere](https://files.fm/testsro)", Embed.Fields(links));
+            + "Website=[click here](https://www.example.com)|Downloads=Mega: [clickhere](https://mega.nz/testsro)\nDrive: [clickhere](https://drive.google.com/testsro)\nFiles: [clickhere](https://files.fm/f?id=testsro)", Embed.Fields(links));
     }
 
     [Fact]
@@ -209,8 +210,12 @@ public class ForwardingUserTests
     {
         await Ready();
         var before = await State();
+        var impostor = await Join("Owner");
         foreach (var command in new[] { "!setupmynewdiscord", "!createserverstatschannels", "!sendticketinitmessage" })
+        {
             await Post("general", "Player", command);
+            await Post("general", impostor, command);
+        }
         await Handled("Streamer", Streamer);
         var after = await State();
         Assert.Equal(before["roles"]!.AsArray().Count, after["roles"]!.AsArray().Count);
@@ -265,6 +270,11 @@ public class TicketTests
         await WaitFor(async () => Convert.ToInt32(await Sql("SELECT COUNT(ID) FROM SRO_VT_LOG.dbo._DiscordTicket where USERNAME = 'Streamer' and ISActive = 1")) == 0);
         await Open("Streamer", "🙋");
         await WaitFor(async () => await Ticket(Streamer) != null);
+
+        ticket = (await Ticket(Streamer))!;
+        await React((string)ticket["id"]!, (string)ticket["messages"]![0]!["id"]!, "Moderator", "🔒");
+        await WaitFor(async () => Convert.ToInt32(await Sql("SELECT COUNT(ID) FROM SRO_VT_LOG.dbo._DiscordTicket where USERNAME = 'Streamer' and ISActive = 1")) == 0);
+        await OpenTicket("Streamer", Streamer);
     }
 }
 
@@ -276,7 +286,8 @@ public class QueueTests
         await Ready();
         await Sql("INSERT INTO SRO_VT_LOG.dbo._DiscordAPI (Message, IMG, Descr, Channel_Name, Mention, ISsent, Time) VALUES ('Maintenance tonight', NULL, 'Back at 20:00/NLSee you there', 'general', 1, 0, '2026-01-02 10:00')");
         await Sql("INSERT INTO SRO_VT_LOG.dbo._DiscordAPI (Message, IMG, Descr, Channel_Name, Mention, ISsent, Time) VALUES ('Double drop weekend', NULL, NULL, 'general', 0, 0, '2026-01-01 10:00')");
-        await WaitFor(async () => Convert.ToInt32(await Sql("SELECT COUNT(ID) FROM SRO_VT_LOG.dbo._DiscordAPI where ISsent = 1")) == 2);
+        await Sql("INSERT INTO SRO_VT_LOG.dbo._DiscordAPI (Message, IMG, Descr, Channel_Name, Mention, ISsent, Time) VALUES ('Nowhere to go', NULL, NULL, NULL, 0, 0, '2026-01-03 10:00')");
+        await WaitFor(async () => Convert.ToInt32(await Sql("SELECT COUNT(ID) FROM SRO_VT_LOG.dbo._DiscordAPI where ISsent = 1")) == 3);
         await WaitFor(async () => Messages(await State(), "general").Count(m => Embed.By(m) && ((string?)m["content"] == "Double drop weekend" || (string?)m["content"] == "@everyone"
             || Embed.Author(m) == "Maintenance tonight")) == 3);
         Assert.Equal("Back at 20:00\nSee you there", Embed.Description(Messages(await State(), "general").Single(m => Embed.Author(m) == "Maintenance tonight")));
@@ -302,14 +313,39 @@ public class GiveawayTests
     public async Task J18_QueuedGiveawayDrawsWinnerFromReactions()
     {
         await Ready();
-        await Sql("INSERT INTO SRO_VT_LOG.dbo._DiscordGiveaway (NUMBER_WINNERS, TIME_RUNTIME, REWARD_TYPE, REWARD_AMOUNT, ISsent) VALUES (1, '1m', 'Silk', 50, 0)");
-        await WaitFor(async () => await Embed.Giveaway("1x will win 50 Silk") is { } m && m["reactions"]!["🏆"] != null);
-        var message = (await Embed.Giveaway("1x will win 50 Silk"))!;
-        var channel = Channels(await State(), "giveaways").Single(c => c["messages"]!.AsArray().Any(m => (string?)m!["id"] == (string?)message["id"]));
-        await React((string)channel["id"]!, (string)message["id"]!, "Player", "🏆");
-        await WaitFor(async () => Messages(await State(), "giveaways").Any(m => (string?)m["id"] == (string?)message["id"] && Embed.Fields(m) == $"Winner #1=<@{Player}>"), 240);
+        await Sql("INSERT INTO SRO_VT_LOG.dbo._DiscordGiveaway (NUMBER_WINNERS, TIME_RUNTIME, REWARD_TYPE, REWARD_AMOUNT, ISsent) VALUES (2, '1m', 'Silk', 50, 0)");
+        var message = await Entered("2x will win 50 Silk", "Player", "Hermit");
+        Assert.StartsWith("React with :trophy: to Enter!", Embed.Description(message));
+        await WaitFor(async () => Messages(await State(), "giveaways").Any(m => (string?)m["id"] == (string?)message["id"]
+            && Embed.Fields(m) is var f && (f == $"Winner #1=<@{Player}>|Winner #2=<@{Hermit}>" || f == $"Winner #1=<@{Hermit}>|Winner #2=<@{Player}>")), 240);
         Assert.Contains((await State())["dms"]!["Player"]!.AsArray(), m => ((string)m!["content"]!).StartsWith("Congratulations! you have won giveaway"));
-        await WaitFor(async () => Convert.ToInt32(await Sql("SELECT COUNT(ID) FROM SRO_VT_LOG.dbo._DiscordGiveaway where ISsent = 1")) == 1);
+        await WaitFor(async () => Convert.ToInt32(await Sql("SELECT COUNT(ID) FROM SRO_VT_LOG.dbo._DiscordGiveaway where ISsent = 1 and REWARD_AMOUNT = 50")) == 1);
+    }
+
+    // 25 winners out of 200 entrants: all 25 from the first hundred would be a 1 in 10^8 draw.
+    [Fact]
+    public async Task J18_WinnersDrawnFromPastTheFirstHundredEntrants()
+    {
+        await Ready();
+        var entrants = new List<string>();
+        for (int i = 0; i < 200; i++)
+            entrants.Add(await Join($"Entrant{i:000}"));
+        await Sql("INSERT INTO SRO_VT_LOG.dbo._DiscordGiveaway (NUMBER_WINNERS, TIME_RUNTIME, REWARD_TYPE, REWARD_AMOUNT, ISsent) VALUES (25, '1m', 'Silk', 5, 0)");
+        var message = await Entered("25x will win 5 Silk", entrants.ToArray());
+        await WaitFor(async () => Messages(await State(), "giveaways").Any(m => (string?)m["id"] == (string?)message["id"] && Embed.Fields(m).StartsWith("Winner #1=")), 240);
+        var winners = Embed.Fields(Messages(await State(), "giveaways").Single(m => (string?)m["id"] == (string?)message["id"])).Split('|');
+        Assert.Equal(25, winners.Length);
+        Assert.Contains(winners, w => entrants.IndexOf(w[(w.IndexOf("<@") + 2)..^1]) >= 100);
+    }
+
+    static async Task<JsonNode> Entered(string prize, params string[] users)
+    {
+        await WaitFor(async () => await Embed.Giveaway(prize) is { } m && m["reactions"]!["🏆"] != null);
+        var message = (await Embed.Giveaway(prize))!;
+        var channel = Channels(await State(), "giveaways").Single(c => c["messages"]!.AsArray().Any(m => (string?)m!["id"] == (string?)message["id"]));
+        foreach (var user in users)
+            await React((string)channel["id"]!, (string)message["id"]!, user, "🏆");
+        return message;
     }
 }
 
@@ -336,5 +372,23 @@ public class StatsTests
             var state = await State();
             return Channels(state, "Players Online: 2").Any() && Channels(state, "Created Accounts: 3").Any();
         }, 240);
+    }
+
+    [Fact]
+    public async Task J20_ACategoryNamedLikeTheStatsIsPassedOver()
+    {
+        var api = new HttpClient { BaseAddress = new Uri("http://127.0.0.1:5082/api/v10/") };
+        var discord = Launch(Built("stubs/discord", "DiscordStandIn.dll"), "5082", Root);
+        var program = discord;
+        try
+        {
+            await WaitFor(async () => { try { return (await api.DeleteAsync("channels/400000000000000008")).IsSuccessStatusCode; } catch { return false; } });
+            (await api.PostAsJsonAsync("guilds/200000000000000001/channels", new { type = 4, name = "Online Players" })).EnsureSuccessStatusCode();
+            (await api.PatchAsJsonAsync("channels/400000000000000009", new { name = "Created Accounts" })).EnsureSuccessStatusCode();
+            program = StartProgram("127.0.0.1,1", "http://127.0.0.1:5082/api/v10/", "8:00 PM");
+            await WaitFor(async () => (string?)(await api.GetFromJsonAsync<JsonObject>("channels/400000000000000009"))!["name"] == "Created Accounts: 0", 240);
+            Assert.False(program.Process.HasExited);
+        }
+        finally { program.Process.Kill(true); discord.Process.Kill(true); }
     }
 }

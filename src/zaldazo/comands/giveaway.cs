@@ -33,7 +33,7 @@ namespace Zaldazo
             if (time.Contains('h'))
             {
 
-                Embed.WithDescription("React with :tada: to Enter!\nTime remaining:" + (t).ToString() + " hours"+"\nHosted by: "+ alvolix.main.SERVER_NAME);
+                Embed.WithDescription("React with :trophy: to Enter!\nTime remaining:" + (t).ToString() + " hours"+"\nHosted by: "+ alvolix.main.SERVER_NAME);
                 dateOffset1 = DateTimeOffset.Now.AddHours(t);
 
 
@@ -42,7 +42,7 @@ namespace Zaldazo
             }
             if (time.Contains('m'))
             {
-                Embed.WithDescription("React with :tada: to Enter!\nTime remaining:" + (t).ToString() + " minutes"+"\nHosted by: " + alvolix.main.SERVER_NAME);
+                Embed.WithDescription("React with :trophy: to Enter!\nTime remaining:" + (t).ToString() + " minutes"+"\nHosted by: " + alvolix.main.SERVER_NAME);
                 dateOffset1 = DateTimeOffset.Now.AddMinutes(t);
                 Embed.WithTimestamp(dateOffset1);
             }
@@ -75,12 +75,12 @@ namespace Zaldazo
                     time_hours = time_hours / 60;
 
                     int time_minutes = t % 60;
-                    Embed2.WithDescription("React with :tada: to Enter!\nTime remaining:" + (time_hours).ToString() + " hours " + (time_minutes).ToString() +" minutes"+ "\nHosted by: " + alvolix.main.SERVER_NAME);
+                    Embed2.WithDescription("React with :trophy: to Enter!\nTime remaining:" + (time_hours).ToString() + " hours " + (time_minutes).ToString() +" minutes"+ "\nHosted by: " + alvolix.main.SERVER_NAME);
                 }
                 if (t < 60)
                 {
                     int time_minutes = t;
-                    Embed2.WithDescription("React with :tada: to Enter!\nTime remaining:" + (time_minutes).ToString() + " minutes "+ "\nHosted by: " + alvolix.main.SERVER_NAME);
+                    Embed2.WithDescription("React with :trophy: to Enter!\nTime remaining:" + (time_minutes).ToString() + " minutes "+ "\nHosted by: " + alvolix.main.SERVER_NAME);
 
                 }
 
@@ -93,7 +93,7 @@ namespace Zaldazo
             Embed3.WithColor(255, 0, 0);
             Embed3.WithCurrentTimestamp();
 
-            var temp = await message.GetReactionUsersAsync(trophy, 100).FlattenAsync();
+            var temp = await message.GetReactionUsersAsync(trophy, int.MaxValue).FlattenAsync();
             List<IUser> winners = new List<IUser>();
             winners = temp.ToList();
             if (temp.Count() > 0)
@@ -106,7 +106,13 @@ namespace Zaldazo
                         if (winners.ElementAt(x) != null)
                         {
                             var winner = winners.ElementAt(x);
-                            await winner.SendMessageAsync("Congratulations! you have won giveaway please send me your charname to receive your reward.");
+                            try
+                            {
+                                await winner.SendMessageAsync("Congratulations! you have won giveaway please send me your charname to receive your reward.");
+                            }
+                            catch (HttpException)
+                            {
+                            }
                             winners.RemoveAt(x);
                             Embed3.AddField(String.Format("Winner #{0}", i + 1), winner.Mention);
                         }

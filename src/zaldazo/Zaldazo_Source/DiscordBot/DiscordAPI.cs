@@ -91,10 +91,12 @@ namespace alvolix
                     {
                         var channel = Client.GetChannel(xx.Id) as SocketTextChannel;
                         await channel.DeleteAsync();
-                        ticketsystem.ActiveTickets.Remove(user.Username);
+                        var owner = Task.Run(async () =>
+                            await basic.prod_string("SELECT USERNAME FROM " + main.MSSQL_LOG_DB + ".dbo._DiscordTicket where ID = " + int.Parse(basic.TextAfter(xx.Name, "-")))).Result;
+                        ticketsystem.ActiveTickets.Remove(owner);
                         await Task.Run(async () =>
                         {
-                            await basic.exec("Update " + main.MSSQL_LOG_DB + ".dbo._DiscordTicket set IsActive =0 where USERNAME = '"+SqlText(user.Username)+"'");
+                            await basic.exec("Update " + main.MSSQL_LOG_DB + ".dbo._DiscordTicket set IsActive =0 where USERNAME = '"+SqlText(owner)+"'");
                         });
                     }
                 }
@@ -170,7 +172,7 @@ namespace alvolix
                     {
                         var user = socketMessage.Author as SocketGuildUser;
 
-                        if (user.Username == main.FORWARDING_USERNAME)
+                        if (user.Username == main.FORWARDING_USERNAME && user.GuildPermissions.Administrator)
                         {
                             var test = new newdiscord();
                             test.Initnewdiscord(socketMessage.Author as SocketGuildUser);
@@ -219,7 +221,7 @@ namespace alvolix
                     {
                         var user = socketMessage.Author as SocketGuildUser;
 
-                        if (user.Username == main.FORWARDING_USERNAME)
+                        if (user.Username == main.FORWARDING_USERNAME && user.GuildPermissions.Administrator)
                         {
                             var discorduser = socketMessage.Author as SocketGuildUser;
                             var voicechannel_1 = discorduser.Guild.CreateVoiceChannelAsync("Online Players: 0");
@@ -232,7 +234,7 @@ namespace alvolix
                     {
                         var user = socketMessage.Author as SocketGuildUser;
 
-                        if (user.Username == main.FORWARDING_USERNAME)
+                        if (user.Username == main.FORWARDING_USERNAME && user.GuildPermissions.Administrator)
                         {
                             var channelid = GetChannelIdByName(main.TICKET_SYSTEM_CHANNEL_NAME);
                             SendEmbedTicket(channelid,
