@@ -379,7 +379,7 @@ public class StatsTests
     {
         var api = new HttpClient { BaseAddress = new Uri("http://127.0.0.1:5082/api/v10/") };
         var discord = Launch(Built("stubs/discord", "DiscordStandIn.dll"), "5082", Root);
-        var program = discord;
+        Output? program = null;
         try
         {
             await WaitFor(async () => { try { return (await api.DeleteAsync("channels/400000000000000008")).IsSuccessStatusCode; } catch { return false; } });
@@ -389,6 +389,6 @@ public class StatsTests
             await WaitFor(async () => (string?)(await api.GetFromJsonAsync<JsonObject>("channels/400000000000000009"))!["name"] == "Created Accounts: 0", 240);
             Assert.False(program.Process.HasExited);
         }
-        finally { program.Process.Kill(true); discord.Process.Kill(true); }
+        finally { program?.Process.Kill(true); discord.Process.Kill(true); }
     }
 }
