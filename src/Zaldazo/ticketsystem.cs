@@ -9,7 +9,7 @@ namespace Zaldazo
     {
         public static List<string> ActiveTickets = new List<string>();
 
-        public async Task testticketsystem(SocketGuildUser user, string channelName)
+        public async Task OpenTicket(SocketGuildUser user, string channelName)
         {
             if (ActiveTickets.Contains(user.Username))
                 return;

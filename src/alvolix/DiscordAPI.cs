@@ -59,17 +59,17 @@ namespace alvolix
             await Client.SetGameAsync(main.SERVER_NAME + "", "", ActivityType.Playing);
         }
 
-        public static async Task Client_ReactionAdded(Cacheable<IUserMessage, ulong> reaction,
-            Cacheable<IMessageChannel, ulong> channelCache, SocketReaction xxx)
+        public static async Task Client_ReactionAdded(Cacheable<IUserMessage, ulong> messageCache,
+            Cacheable<IMessageChannel, ulong> channelCache, SocketReaction reaction)
 
         {
-            var xx = await channelCache.GetOrDownloadAsync();
-            if (xx.Name.ToString() == main.TICKET_SYSTEM_CHANNEL_NAME)
+            var messageChannel = await channelCache.GetOrDownloadAsync();
+            if (messageChannel.Name == main.TICKET_SYSTEM_CHANNEL_NAME)
             {
-                var user = xxx.User.Value as SocketGuildUser;
+                var user = reaction.User.Value as SocketGuildUser;
                 if (!user.IsBot)
                 {
-                    var aso = new ticketsystem();
+                    var tickets = new ticketsystem();
                     await Task.Run(async () =>
                     {
                         await basic.exec("Insert into " + main.MSSQL_LOG_DB + ".dbo._DiscordTicket(USERNAME,ISActive) Values ('"+SqlText(user.Username)+"',1)");
@@ -77,22 +77,22 @@ namespace alvolix
                     var id = Task.Run(async () =>
                         await basic.prod_int("SELECT TOP 1 ID FROM " + main.MSSQL_LOG_DB + ".dbo._DiscordTicket where USERNAME = '"+SqlText(user.Username)+"' order by ID DESC")).Result;
                     var ticketnumber = id.ToString("0000");
-                    await aso.testticketsystem(user, "ticket-"+ticketnumber);
+                    await tickets.OpenTicket(user, "ticket-"+ticketnumber);
                 }
             }
 
-            else if (xx.Name.StartsWith("ticket-"))
+            else if (messageChannel.Name.StartsWith("ticket-"))
             {
-                if ("🔒" == xxx.Emote.Name)
+                if ("🔒" == reaction.Emote.Name)
                 {
-                    var user = xxx.User.Value as SocketGuildUser;
+                    var user = reaction.User.Value as SocketGuildUser;
 
                     if (!user.IsBot)
                     {
-                        var channel = Client.GetChannel(xx.Id) as SocketTextChannel;
+                        var channel = Client.GetChannel(messageChannel.Id) as SocketTextChannel;
                         await channel.DeleteAsync();
                         var owner = Task.Run(async () =>
-                            await basic.prod_string("SELECT USERNAME FROM " + main.MSSQL_LOG_DB + ".dbo._DiscordTicket where ID = " + int.Parse(basic.TextAfter(xx.Name, "-")))).Result;
+                            await basic.prod_string("SELECT USERNAME FROM " + main.MSSQL_LOG_DB + ".dbo._DiscordTicket where ID = " + int.Parse(basic.TextAfter(messageChannel.Name, "-")))).Result;
                         ticketsystem.ActiveTickets.Remove(owner);
                         await Task.Run(async () =>
                         {
@@ -161,10 +161,10 @@ namespace alvolix
                     {
                         if (socketMessage.Channel.Name == main.SUGGESTION_CHANNEL_NAME)
                         {
-                            var greenthumb = new Emoji("❌");
-                            var thumbdown = new Emoji("✅");
-                            socketMessage.AddReactionAsync(thumbdown);
-                            socketMessage.AddReactionAsync(greenthumb);
+                            var cross = new Emoji("❌");
+                            var check = new Emoji("✅");
+                            socketMessage.AddReactionAsync(check);
+                            socketMessage.AddReactionAsync(cross);
                         }
                     }
 
