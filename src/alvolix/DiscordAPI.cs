@@ -109,7 +109,7 @@ namespace alvolix
             {
                 if (main.SEND_WELCOME_MESSAGE_PRIVATE.ToLower() == "true")
                 {
-                    var DM = user.CreateDMChannelAsync();
+                    user.CreateDMChannelAsync();
                     var Embed = new EmbedBuilder();
                     Embed.WithColor(255, 0, 0);
                     Embed.WithDescription("```fix\nPlease dont use any external links!```");
@@ -147,15 +147,7 @@ namespace alvolix
             {
                 if (!socketMessage.Author.IsBot)
                 {
-                    var authorid = socketMessage.Author.Id;
-                    var chid = socketMessage.Channel.Id.ToString();
-                    var msgid = socketMessage.Id.ToString();
-
                     var message = socketMessage.Content;
-
-                    var getch = Client.GetChannel(Convert.ToUInt64(chid));
-                    // ReSharper disable once InconsistentNaming
-                    var GetChn = (ISocketMessageChannel) getch;
 
                     if (main.ALLOW_BOT_REACTION_SUGGESTION.ToLower() == "true")
                     {
@@ -174,8 +166,8 @@ namespace alvolix
 
                         if (user.Username == main.FORWARDING_USERNAME && user.GuildPermissions.Administrator)
                         {
-                            var test = new newdiscord();
-                            test.Initnewdiscord(socketMessage.Author as SocketGuildUser);
+                            var setup = new newdiscord();
+                            setup.Initnewdiscord(user);
                         }
                     }
 
@@ -202,7 +194,6 @@ namespace alvolix
                         foreach (DataRow dr in t.Rows)
                         {
                             var command = dr["Command"].ToString();
-                            var img = dr["IMG"].ToString();
                             var descr = dr["Descr"].ToString();
                                                             autoreply += command + " :" + descr + "\n";
 
@@ -223,11 +214,10 @@ namespace alvolix
 
                         if (user.Username == main.FORWARDING_USERNAME && user.GuildPermissions.Administrator)
                         {
-                            var discorduser = socketMessage.Author as SocketGuildUser;
-                            var voicechannel_1 = discorduser.Guild.CreateVoiceChannelAsync("Online Players: 0");
-                            var voicechannel_2 = discorduser.Guild.CreateVoiceChannelAsync("Created Accounts: 0");
-                            voicechannel_1.Result.AddPermissionOverwriteAsync(discorduser.Guild.EveryoneRole,ticketsystem.GetEveryOnePermissions_allow());
-                            voicechannel_2.Result.AddPermissionOverwriteAsync(discorduser.Guild.EveryoneRole,ticketsystem.GetEveryOnePermissions_allow());
+                            var voicechannel_1 = user.Guild.CreateVoiceChannelAsync("Online Players: 0");
+                            var voicechannel_2 = user.Guild.CreateVoiceChannelAsync("Created Accounts: 0");
+                            voicechannel_1.Result.AddPermissionOverwriteAsync(user.Guild.EveryoneRole,ticketsystem.GetEveryOnePermissions_allow());
+                            voicechannel_2.Result.AddPermissionOverwriteAsync(user.Guild.EveryoneRole,ticketsystem.GetEveryOnePermissions_allow());
                         }
                     }
                     if (message == "!sendticketinitmessage")
@@ -257,9 +247,7 @@ namespace alvolix
                             if (role.ToString().Contains(main.LIVE_STREAMER_ROLE))
                             {
 
-                                var td = Streamers.Contains(socketMessage.Author.Username + "");
-
-                                if (!td)
+                                if (!Streamers.Contains(socketMessage.Author.Username + ""))
                                 {
                                     // Extract Substring from Text  
                                     var result = basic.TextAfter(message, " ");
@@ -312,9 +300,7 @@ namespace alvolix
 
                     foreach (DataRow dr in tr.Rows)
                     {
-                        var command = dr["Command"].ToString();
                         var img = dr["IMG"].ToString();
-                        var descr = dr["Descr"].ToString();
                         SendEmbed(socketMessage.Channel.Id,"","","",img,"",1);
                     }
                     
@@ -428,7 +414,7 @@ namespace alvolix
                     Embed.WithFooter("MANAGER BOT | BY ALVOLIX", null);
 
                     var chnl = Client.GetChannel(ChannelID) as IMessageChannel;
-                    var message = await chnl.SendMessageAsync("", false, Embed.Build());
+                    await chnl.SendMessageAsync("", false, Embed.Build());
                 }
             }
             catch
