@@ -165,7 +165,7 @@ namespace alvolix
         {
             return value.Substring(value.IndexOf(search) + search.Length);
         }
-        public static void SetConnectiontType()
+        public static void SetConnectionString()
         {
            
             connectionstring = @"Data Source=" + main.MSSQL_NAME + "; Initial Catalog=" + main.MSSQL_LOG_DB + "; Integrated Security=false; User ID = " + main.MSSQL_USER + "; Password = " + main.MSSQL_PW + "; Pooling=True";
@@ -323,8 +323,7 @@ namespace alvolix
                     using (System.Data.SqlClient.SqlCommand cmd = new System.Data.SqlClient.SqlCommand("IF OBJECT_ID (N'" + main.MSSQL_LOG_DB + ".dbo." + TN + "', N'U') IS NOT NULL SELECT 1 AS res ELSE SELECT 0 AS res;", con))
                     {
                         await con.OpenAsync();
-                        bool returnVAL = (Convert.ToInt32(await cmd.ExecuteScalarAsync()) == 1 ? true : false);
-                        return returnVAL;
+                        return Convert.ToInt32(await cmd.ExecuteScalarAsync()) == 1;
                     }
                 }
             }
@@ -640,9 +639,8 @@ namespace alvolix
                     {
                         cmd.Parameters.AddWithValue("@message", (object)message ?? DBNull.Value);
                         con.Open();
-                        string timestamp1 = Convert.ToString(cmd.ExecuteScalar());
-                        if (string.IsNullOrEmpty(timestamp1)) return false;
-                        return true;
+                        string command = Convert.ToString(cmd.ExecuteScalar());
+                        return !string.IsNullOrEmpty(command);
                     }
                 }
             }
@@ -671,7 +669,7 @@ namespace alvolix
                 Colored.WriteConsole($"(ERROR):: DELETE RECORDS returned failed: {EX}", "red");
             }
         }
-        public async static Task Update_Record2(int id)
+        public async static Task Update_Poll_Record(int id)
         {
             try
             {
@@ -690,7 +688,7 @@ namespace alvolix
                 Colored.WriteConsole($"(ERROR):: DELETE RECORDS returned failed: {EX}", "red");
             }
         }
-        public async static Task Update_Record3(int id)
+        public async static Task Update_Giveaway_Record(int id)
         {
             try
             {
@@ -712,7 +710,7 @@ namespace alvolix
         private async static void AUTO_FETCHING(object source, ElapsedEventArgs e)
         {
             AutoFetch_Timer.Stop();
-            var (ID, Message, IMG, Descr, Channel_Name, Mention, ISsent) = await FETCH_MESSAGE();
+            var (ID, Message, IMG, Descr, Channel_Name, Mention, _) = await FETCH_MESSAGE();
             await Update_Record(ID);
             if(Message != string.Empty)
             {
@@ -729,31 +727,30 @@ namespace alvolix
                     DiscordAPI.SendMessage(channelid, Message);
                 }
             }
-            var (id, Question, answer1, answer2, channel, Issent) = await FETCH_POLLS();
+            var (pollId, Question, answer1, answer2, channel, _) = await FETCH_POLLS();
             if(Question != string.Empty)
             {
                 ulong channelid = DiscordAPI.GetChannelIdByName(channel);
-                DiscordAPI.SendPoll(channelid, id, Question, answer1, answer2);
-                await Update_Record2(id);
+                DiscordAPI.SendPoll(channelid, pollId, Question, answer1, answer2);
+                await Update_Poll_Record(pollId);
             }
-            var (Id, NUMBER_WINNERS, time, WINNERS_TYPE, WINNERS_AMOUNT, Issent1)  = await FETCH_GIVEAWAY();
-            if (WINNERS_TYPE != string.Empty)
+            var (giveawayId, NUMBER_WINNERS, time, REWARD_TYPE, REWARD_AMOUNT, _)  = await FETCH_GIVEAWAY();
+            if (REWARD_TYPE != string.Empty)
             {
                 Zaldazo.giveaway g = new Zaldazo.giveaway();
-                await g.gAway(time, WINNERS_TYPE, NUMBER_WINNERS, WINNERS_AMOUNT);
-                await Update_Record3(Id);
+                await g.gAway(time, REWARD_TYPE, NUMBER_WINNERS, REWARD_AMOUNT);
+                await Update_Giveaway_Record(giveawayId);
             }
             AutoFetch_Timer.Start();
         }
         private async static void Giveaway_Fetching(object source, ElapsedEventArgs e)
         {
             Giveaway_Timer.Stop();
-            string startstring = main.SCHEDULED_GIVEAWAY_STARTTIME;
-            var start = DateTime.ParseExact(startstring, "h:mm tt", System.Globalization.CultureInfo.InvariantCulture);
+            var start = DateTime.ParseExact(main.SCHEDULED_GIVEAWAY_STARTTIME, "h:mm tt", CultureInfo.InvariantCulture);
             var now = DateTime.Now;
-            var diff = (start).Subtract(now);
-            int x = (int)diff.TotalSeconds;
-            if(x == 0)
+            var diff = start.Subtract(now);
+            int seconds_left = (int)diff.TotalSeconds;
+            if(seconds_left == 0)
             {
                 Zaldazo.giveaway g = new Zaldazo.giveaway();
                 await g.gAway(main.SCHEDULED_GIVEAWAY_RUNTIME, main.SCHEDULED_GIVEAWAY_REWARD_TYPE, Int32.Parse(main.SCHEDULED_GIVEAWAY_NUMBER_WINNERS), Int32.Parse(main.SCHEDULED_GIVEAWAY_REWARD_AMOUNT));
@@ -769,15 +766,15 @@ namespace alvolix
                 ulong ChannelID = 0;
                 foreach (var server in DiscordAPI.Client.Guilds)
                 {
-                    foreach (SocketVoiceChannel c in server.VoiceChannels.ToList())
+                    foreach (var c in server.VoiceChannels)
                         if (c.Name.StartsWith("Players Online") || c.Name.StartsWith("Online Players"))
                             ChannelID = c.Id;
                 }
                 if (ChannelID != 0)
                 {
                     SocketVoiceChannel ONLINE_PLAYERS = DiscordAPI.Client.GetChannel(ChannelID) as SocketVoiceChannel;
-                    var op = Task.Run(async () => await prod_int("SELECT COUNT(Status) FROM " + main.MSSQL_LOG_DB + ".dbo._OnlineOffline where Status = 'Online'")).Result;
-                    await ONLINE_PLAYERS.ModifyAsync(prop => prop.Name = string.Format($"Players Online: {op}"));
+                    var count = await prod_int("SELECT COUNT(Status) FROM " + main.MSSQL_LOG_DB + ".dbo._OnlineOffline where Status = 'Online'");
+                    await ONLINE_PLAYERS.ModifyAsync(prop => prop.Name = $"Players Online: {count}");
                 }
             }
             if (main.SHOW_TOTAL_ACCOUNTS_CREATED.ToLower() == "true")
@@ -785,15 +782,15 @@ namespace alvolix
                 ulong ChannelID = 0;
                 foreach (var server in DiscordAPI.Client.Guilds)
                 {
-                    foreach (SocketVoiceChannel c in server.VoiceChannels.ToList())
+                    foreach (var c in server.VoiceChannels)
                         if (c.Name.StartsWith("Created Accounts"))
                             ChannelID = c.Id;
                 }
                 if (ChannelID != 0)
                 {
                     SocketVoiceChannel Created_Accounts = DiscordAPI.Client.GetChannel(ChannelID) as SocketVoiceChannel;
-                    var op = Task.Run(async () => await prod_int("SELECT COUNT(JID) FROM SRO_VT_ACCOUNT.dbo.TB_User")).Result;
-                    await Created_Accounts.ModifyAsync(prop => prop.Name = string.Format($"Created Accounts: {op}"));
+                    var count = await prod_int("SELECT COUNT(JID) FROM SRO_VT_ACCOUNT.dbo.TB_User");
+                    await Created_Accounts.ModifyAsync(prop => prop.Name = $"Created Accounts: {count}");
                 }
             }
             UPDATE_ONLINE.Start();
@@ -833,7 +830,7 @@ namespace alvolix
             T = new Timer
             {
                 Interval = TickingInterval,
-                AutoReset = (OneTime ? false : true),
+                AutoReset = !OneTime,
                 Enabled = true
             };
             T.Elapsed += ElapsedFunc;

@@ -69,7 +69,7 @@ namespace alvolix
 
             System.Console.Title = "Silkroad Discord Manager v1.4";
             basic.READ_SETTINGS();
-            basic.SetConnectiontType();
+            basic.SetConnectionString();
             Colored.WriteConsole("(NOTIFY): Trying to connect to the database.", "blue");
             basic.INITIALIZE_DATABASE().Wait();
             basic.TIMERS_INIT();
