@@ -11,12 +11,10 @@ namespace Zaldazo
 {
     public class giveaway : ModuleBase<SocketCommandContext>
     {
-        private readonly EmbedBuilder MyEmbedBuilder = new EmbedBuilder();
-        private readonly EmbedFieldBuilder MyEmbedField = new EmbedFieldBuilder();
         Emoji trophy = new Emoji("🏆");
         Random rand = new Random();
 
-        DateTimeOffset dateOffset1;
+        DateTimeOffset endTime;
 
         public async Task gAway(String time, String prize, int n_winners, int amount)
         {
@@ -34,17 +32,17 @@ namespace Zaldazo
             {
 
                 Embed.WithDescription("React with :trophy: to Enter!\nTime remaining:" + (t).ToString() + " hours"+"\nHosted by: "+ alvolix.main.SERVER_NAME);
-                dateOffset1 = DateTimeOffset.Now.AddHours(t);
+                endTime = DateTimeOffset.Now.AddHours(t);
 
 
-                Embed.WithTimestamp(dateOffset1);
+                Embed.WithTimestamp(endTime);
                 t = t * 60;
             }
             if (time.Contains('m'))
             {
                 Embed.WithDescription("React with :trophy: to Enter!\nTime remaining:" + (t).ToString() + " minutes"+"\nHosted by: " + alvolix.main.SERVER_NAME);
-                dateOffset1 = DateTimeOffset.Now.AddMinutes(t);
-                Embed.WithTimestamp(dateOffset1);
+                endTime = DateTimeOffset.Now.AddMinutes(t);
+                Embed.WithTimestamp(endTime);
             }
 
 
@@ -67,12 +65,11 @@ namespace Zaldazo
                 Embed2.WithAuthor(String.Format("{0}x will win {1} {2}", n_winners, amount, prize));
 
 
-                Embed2.WithTimestamp(dateOffset1);
+                Embed2.WithTimestamp(endTime);
                 Embed2.WithFooter("MANAGER BOT | BY ALVOLIX ..Ends at: ");
                 if (t >= 60)
                 {
-                    int time_hours = t;
-                    time_hours = time_hours / 60;
+                    int time_hours = t / 60;
 
                     int time_minutes = t % 60;
                     Embed2.WithDescription("React with :trophy: to Enter!\nTime remaining:" + (time_hours).ToString() + " hours " + (time_minutes).ToString() +" minutes"+ "\nHosted by: " + alvolix.main.SERVER_NAME);
@@ -87,25 +84,23 @@ namespace Zaldazo
                 await message.ModifyAsync(m => m.Embed = Embed2.Build());
             }
             await message.RemoveReactionAsync(trophy, message.Author);
-            var guild = (message.Channel as SocketGuildChannel).Guild;
             var Embed3 = new EmbedBuilder();
 
             Embed3.WithColor(255, 0, 0);
             Embed3.WithCurrentTimestamp();
 
-            var temp = await message.GetReactionUsersAsync(trophy, int.MaxValue).FlattenAsync();
-            List<IUser> winners = new List<IUser>();
-            winners = temp.ToList();
-            if (temp.Count() > 0)
+            var entrants = await message.GetReactionUsersAsync(trophy, int.MaxValue).FlattenAsync();
+            List<IUser> candidates = entrants.ToList();
+            if (entrants.Count() > 0)
             {
                 for (int i = 0; i < n_winners; i++)
                 {
-                    if (temp.Count() - i > 0)
+                    if (entrants.Count() - i > 0)
                     {
-                        int x = rand.Next(temp.Count() - i);
-                        if (winners.ElementAt(x) != null)
+                        int x = rand.Next(entrants.Count() - i);
+                        if (candidates.ElementAt(x) != null)
                         {
-                            var winner = winners.ElementAt(x);
+                            var winner = candidates.ElementAt(x);
                             try
                             {
                                 await winner.SendMessageAsync("Congratulations! you have won giveaway please send me your charname to receive your reward.");
@@ -113,7 +108,7 @@ namespace Zaldazo
                             catch (HttpException)
                             {
                             }
-                            winners.RemoveAt(x);
+                            candidates.RemoveAt(x);
                             Embed3.AddField(String.Format("Winner #{0}", i + 1), winner.Mention);
                         }
                     }
