@@ -11,27 +11,27 @@ namespace Zaldazo
         {
             //Create roles 
             alvolix.Colored.WriteConsole("Creating Roles and assigining permissions...", "blue");
-            var role = await user.Guild.CreateRoleAsync("Administartors",
+            await user.Guild.CreateRoleAsync("Administartors",
                 adminPermissions(),
                 color: Color.Red,
                 isHoisted: true);
 
-            var role2 = await user.Guild.CreateRoleAsync("Moderators",
+            await user.Guild.CreateRoleAsync("Moderators",
                 modsPermissions(),
                 color: Color.Green,
                 isHoisted: true);
 
-            var role3 = await user.Guild.CreateRoleAsync("Server Boosters",
+            await user.Guild.CreateRoleAsync("Server Boosters",
                 serverboostersPermissions(),
                 color: Color.Purple,
                 isHoisted: true);
 
-            var role4 = await user.Guild.CreateRoleAsync("Streamers",
+            await user.Guild.CreateRoleAsync("Streamers",
                 serverboostersPermissions(),
                 color: Color.DarkPurple,
                 isHoisted: true);
 
-            var role5 = await user.Guild.CreateRoleAsync("Guild Master",
+            await user.Guild.CreateRoleAsync("Guild Master",
                 serverboostersPermissions(),
                 color: Color.Orange,
                 isHoisted: true);
