@@ -19,7 +19,7 @@ static class Embed
 public class StartTests
 {
     [Fact]
-    public async Task J1_StartReadsSettingsConnectsCreatesTablesAndPlays()
+    public async Task StartReadsSettingsConnectsCreatesTablesAndPlays()
     {
         await Ready();
         Assert.True(Program.Has("SILKROAD  DISCORD  MANAGER"));
@@ -33,7 +33,7 @@ public class StartTests
     }
 
     [Fact]
-    public async Task J1_WithoutSqlServerSaysSoAndGoesOnToDiscord()
+    public async Task WithoutSqlServerSaysSoAndGoesOnToDiscord()
     {
         var discord = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
         discord.Start();
@@ -56,7 +56,7 @@ public class StartTests
 public class MemberTests
 {
     [Fact]
-    public async Task J2_NewMemberGetsWelcomeDmAndChannelGreeting()
+    public async Task NewMemberGetsWelcomeDmAndChannelGreeting()
     {
         await Ready();
         var id = await Join("Newcomer");
@@ -67,7 +67,7 @@ public class MemberTests
     }
 
     [Fact]
-    public async Task J3_SuggestionGetsBothVotes()
+    public async Task SuggestionGetsBothVotes()
     {
         await Ready();
         var id = await Post("suggestions", "Player", "Add a fortress war on Sundays");
@@ -79,7 +79,7 @@ public class MemberTests
     }
 
     [Fact]
-    public async Task J5_AvatarAnswersBothMentionForms()
+    public async Task AvatarAnswersBothMentionForms()
     {
         await Ready();
         await Post("general", "Player", $"!avatar <@{Streamer}>");
@@ -89,7 +89,7 @@ public class MemberTests
     }
 
     [Fact]
-    public async Task J10_LinksEmbed()
+    public async Task LinksEmbed()
     {
         await Ready();
         var id = await Post("general", "Player", "!links");
@@ -100,7 +100,7 @@ public class MemberTests
     }
 
     [Fact]
-    public async Task J11_LiveAnnouncedOnlyForStreamers()
+    public async Task LiveAnnouncedOnlyForStreamers()
     {
         await Ready();
         await Post("general", "Player", "!live twitch.tv/notastreamer");
@@ -111,7 +111,7 @@ public class MemberTests
     }
 
     [Fact]
-    public async Task J13_LinksDeletedUnlessAdmin()
+    public async Task LinksDeletedUnlessAdmin()
     {
         await Ready();
         var admin = await Post("general", "Moderator", "patch notes at www.example.com/patch");
@@ -131,7 +131,7 @@ public class DatabaseCommandTests
     });
 
     [Fact]
-    public async Task J6_CommandListFromAutoReplies()
+    public async Task CommandListFromAutoReplies()
     {
         await rows.Value;
         await Post("general", "Player", "!commands");
@@ -140,7 +140,7 @@ public class DatabaseCommandTests
     }
 
     [Fact]
-    public async Task J7_AutoReplyShowsImage()
+    public async Task AutoReplyShowsImage()
     {
         await rows.Value;
         await Post("general", "Player", "!event");
@@ -148,7 +148,7 @@ public class DatabaseCommandTests
     }
 
     [Fact]
-    public async Task J12_CharacterProfileOrNotFound()
+    public async Task CharacterProfileOrNotFound()
     {
         await Ready();
         await Post("general", "Player", "!charinfo Hero");
@@ -167,7 +167,7 @@ public class ForwardingUserTests
     static int Prompts(JsonObject state) => state["channels"]!.AsArray().Sum(c => c!["messages"]!.AsArray().Count(m => (string?)Embed.First(m!)?["title"] == "react to create ticket" && m!["reactions"]!["📩"] != null));
 
     [Fact]
-    public async Task J4_SetupBuildsRolesCategoriesChannelsAndStats()
+    public async Task SetupBuildsRolesCategoriesChannelsAndStats()
     {
         await Ready();
         var before = await State();
@@ -188,7 +188,7 @@ public class ForwardingUserTests
     }
 
     [Fact]
-    public async Task J8_StatsChannelsCreated()
+    public async Task StatsChannelsCreated()
     {
         await Ready();
         int before = Count(await State(), StatsChannel);
@@ -197,7 +197,7 @@ public class ForwardingUserTests
     }
 
     [Fact]
-    public async Task J9_TicketPromptSent()
+    public async Task TicketPromptSent()
     {
         await Ready();
         int before = Prompts(await State());
@@ -206,7 +206,7 @@ public class ForwardingUserTests
     }
 
     [Fact]
-    public async Task J4_J8_J9_OthersAreIgnored()
+    public async Task ForwardingCommandsFromOthersAreIgnored()
     {
         await Ready();
         var before = await State();
@@ -244,7 +244,7 @@ public class TicketTests
     }
 
     [Fact]
-    public async Task J14_TicketOpensOncePerMember()
+    public async Task TicketOpensOncePerMember()
     {
         await Ready();
         var ticket = await OpenTicket("Player", Player);
@@ -261,7 +261,7 @@ public class TicketTests
     }
 
     [Fact]
-    public async Task J15_LockClosesTicketAndAllowsAnother()
+    public async Task LockClosesTicketAndAllowsAnother()
     {
         await Ready();
         var ticket = await OpenTicket("Streamer", Streamer);
@@ -281,7 +281,7 @@ public class TicketTests
 public class QueueTests
 {
     [Fact]
-    public async Task J16_QueuedAnnouncementAsEmbedOrText()
+    public async Task QueuedAnnouncementAsEmbedOrText()
     {
         await Ready();
         await Sql("INSERT INTO SRO_VT_LOG.dbo._DiscordAPI (Message, IMG, Descr, Channel_Name, Mention, ISsent, Time) VALUES ('Maintenance tonight', NULL, 'Back at 20:00/NLSee you there', 'general', 1, 0, '2026-01-02 10:00')");
@@ -294,7 +294,7 @@ public class QueueTests
     }
 
     [Fact]
-    public async Task J17_QueuedPollWithThreeReactions()
+    public async Task QueuedPollWithThreeReactions()
     {
         await Ready();
         await Sql("INSERT INTO SRO_VT_LOG.dbo._DiscordPoll (Question, Answer1, Answer2, Channel_Name, Issent) VALUES ('Open a new map?', 'Yes', 'No', 'general', 0)");
@@ -310,7 +310,7 @@ public class QueueTests
 public class GiveawayTests
 {
     [Fact]
-    public async Task J18_QueuedGiveawayDrawsWinnerFromReactions()
+    public async Task QueuedGiveawayDrawsWinnerFromReactions()
     {
         await Ready();
         await Sql("INSERT INTO SRO_VT_LOG.dbo._DiscordGiveaway (NUMBER_WINNERS, TIME_RUNTIME, REWARD_TYPE, REWARD_AMOUNT, ISsent) VALUES (2, '1m', 'Silk', 50, 0)");
@@ -324,7 +324,7 @@ public class GiveawayTests
 
     // 25 winners out of 200 entrants: all 25 from the first hundred would be a 1 in 10^8 draw.
     [Fact]
-    public async Task J18_WinnersDrawnFromPastTheFirstHundredEntrants()
+    public async Task WinnersDrawnFromPastTheFirstHundredEntrants()
     {
         await Ready();
         var entrants = new List<string>();
@@ -352,7 +352,7 @@ public class GiveawayTests
 public class ScheduledGiveawayTests
 {
     [Fact]
-    public async Task J19_ScheduledGiveawayEndsWithoutWinnersWhenNobodyEntered()
+    public async Task ScheduledGiveawayEndsWithoutWinnersWhenNobodyEntered()
     {
         await Ready();
         await WaitFor(async () => await Embed.Giveaway("1x will win 777 Gold") != null, 240);
@@ -364,7 +364,7 @@ public class ScheduledGiveawayTests
 public class StatsTests
 {
     [Fact]
-    public async Task J20_StatsChannelsShowOnlinePlayersAndAccounts()
+    public async Task StatsChannelsShowOnlinePlayersAndAccounts()
     {
         await Ready();
         await WaitFor(async () =>
@@ -375,7 +375,7 @@ public class StatsTests
     }
 
     [Fact]
-    public async Task J20_ACategoryNamedLikeTheStatsIsPassedOver()
+    public async Task ACategoryNamedLikeTheStatsIsPassedOver()
     {
         var api = new HttpClient { BaseAddress = new Uri("http://127.0.0.1:5082/api/v10/") };
         var discord = Launch(Built("stubs/discord", "DiscordStandIn.dll"), "5082", Root);
