@@ -91,8 +91,7 @@ namespace alvolix
                     {
                         var channel = Client.GetChannel(messageChannel.Id) as SocketTextChannel;
                         await channel.DeleteAsync();
-                        var owner = Task.Run(async () =>
-                            await basic.prod_string("SELECT USERNAME FROM " + main.MSSQL_LOG_DB + ".dbo._DiscordTicket where ID = " + int.Parse(basic.TextAfter(messageChannel.Name, "-")))).Result;
+                        var owner = await basic.prod_string("SELECT USERNAME FROM " + main.MSSQL_LOG_DB + ".dbo._DiscordTicket where ID = " + int.Parse(basic.TextAfter(messageChannel.Name, "-")));
                         ticketsystem.ActiveTickets.Remove(owner);
                         await Task.Run(async () =>
                         {
