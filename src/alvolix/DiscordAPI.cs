@@ -108,7 +108,6 @@ namespace alvolix
             {
                 if (main.SEND_WELCOME_MESSAGE_PRIVATE.ToLower() == "true")
                 {
-                    user.CreateDMChannelAsync();
                     var Embed = new EmbedBuilder();
                     Embed.WithColor(255, 0, 0);
                     Embed.WithDescription("```fix\nPlease dont use any external links!```");
